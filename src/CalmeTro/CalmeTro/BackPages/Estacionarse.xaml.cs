@@ -1,762 +1,597 @@
+#pragma warning disable
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 using Newtonsoft.Json;
+using System;
+using System.Globalization;
+using System.Threading.Tasks;
+using SkiaSharp.Views.Forms;
+using SkiaSharp;
 using CalmeTro.Connections;
 using CalmeTro.ResponseHandlers;
 using CalmeTro.TypesClasses;
-using Rg.Plugins.Popup.Services;
-using SkiaSharp;
-using SkiaSharp.Views.Forms;
-using System;
+using CalmeTro.ServicesDep;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Net.Http;
-using System.Threading.Tasks;
-using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 
 namespace CalmeTro.BackPages
 {
-    public partial class Estacionarse : ContentPage
-    {
-        #region Progress Circle
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class Estacionarse : ContentPage
+	{
+        APIConnection Connection;
+        ResponseHandler JSONResponse;
+        string CheckParkingEndPoint = "UsuarioFinal/api/Users/checkParking";
+        string SetParkingEndPoint = "UsuarioFinal/api/Users/setParking";
+        string GetSaldoMonederoEndPoint = "UsuarioFinal/api/Monederos/getSaldoMonedero";
+        string EndPointGetEstados = "UsuarioFinal/api/Estados/getEstados";
+        string EndPointGetMunicipios = "UsuarioFinal/api/Municipios/getMunicipios";
+        string GetVehiculosEndPoint = "UsuarioFinal/api/Vehiculo/getVehiculos";
+        string SetVehiculoEndPoint = "UsuarioFinal/api/Vehiculo/setVehiculo";
+        string GetInfoBonoEndPoint = "UsuarioFinal/api/BonosUsuarios/GetInfo";
+        string SetMatriculaEndPoint = "UsuarioFinal/api/BonosUsuarios/SetMatricula";
 
-       
+        private string LastEstado;
+        private string LastMunicipio;
+        private string LastVehiculo;
+        private string LastFormaPago;
+        private string LastTiempo;
 
-        private void initiateProgressUpdate()
-        {
-            animateProgress(progressUtils.getSweepAngle(Convert.ToInt32(TiempoMaximoEst), TiempoTrascurridoEst));
-        }
+        private const int defaultTimespan = 1;
+		ProgressUtils progressUtils = new ProgressUtils();
 
+		List<string> ListaEstados, ListaMunicipios, ListaVehiculos, ListaFormasPago;
+		ObservableCollection<string> ListaHorasEstacionamiento;
 
+        public ObservableCollection<Parking> ListaEstacionamientos;
+        public BonoUsuario Bono;
 
-        private async void animateProgress(int progress)
-        {
-            await Task.Delay(3);
-        }
+        bool IsCustomTime = false;
+		bool TieneEstacionamiento = false;
+		decimal TiempoDeEstacionamiento;
+		DateTime HoraInicioEstacionamiento;
+		DateTime HoraFinEstacionamiento;
 
-        private void sliderValueChanged(object sender, ValueChangedEventArgs args)
-        {
-            // Be sure to invalidate the surface (so we get the PaintSurface event)
-            if (canvas != null)
-                canvas.InvalidateSurface();
-        }
+		TimeSpan TimeRemmain;
+		ITimerService timerService = DependencyService.Get<ITimerService>();
 
-        #endregion
+        bool NotifiedLowTime;
 
-        private async void btnEstacionarse_Clicked(object sender, EventArgs e)
-        {
+        SKPaintSurfaceEventArgs args;
+		int TiempoTrascurridoEst;
+		decimal TiempoMaximoEst;
+		double PercentageRun;
+		bool NotificadoNuevoTiempo;
 
-            if(! await ValidarFieldsEstacionarse()) { return; }
-
-            if (cmbFormaPago.SelectedItem.ToString().ToUpper() == "BONO BIENVENIDA")
+		double CostoEstacionamiento;
+		private string ReferenciaPagoTarjeta = "";
+        public Estacionarse ()
+		{
+            try
             {
-                if( ! await ValidarBonoMatricula(this.txtMatricula.Text)) {  return; }
-            }
+                InitializeComponent();
 
-            if (cmbFormaPago.SelectedItem.ToString() == "Tarjeta De Crédito")
-            {
-                
-                if (!ValidarPagoTarjeta()) {  return;  }
-            }
-            btnEstacionarse.IsEnabled =false;
+                txtOtroTiempoEstacionamiento.TextChanged += txtOtroTiempoEstacionamiento_TextChanged;
+                txtOtroTiempoEstacionamiento.Unfocused += txtOtroTiempoEstacionamiento_TextChanged;
+                txtOtroTiempoEstacionamiento.Completed += txtOtroTiempoEstacionamiento_TextChanged;
 
-            String matricula = this.txtMatricula.Text.Trim();
 
-            String tiempo_estacionamientoStr;
+                ListaEstados = new List<string>();
+                ListaMunicipios = new List<string>();
+                ListaVehiculos = new List<string>();
+                ListaFormasPago = new List<string>();
 
-            if(!IsCustomTime) {
-                tiempo_estacionamientoStr = this.txtTiempoEstacionamiento.SelectedItem.ToString().Split(' ')[0].Trim();
-            }
-            else
-            {
-                tiempo_estacionamientoStr =this.txtOtroTiempoEstacionamiento.Text.Trim();
-            }
-            bool estacionado = false;
-            ProcessingIndicator.IsVisible = true;
-            var data = new StringContent(JsonConvert.SerializeObject(new
-            {
-                apiPass = App.apiPass,
-                data = new
+                ListaFormasPago.Add("Tiempo De Monedero");
+                ListaFormasPago.Add("Tarjeta De Crédito/Débito");
+
+                cmbFormaPago.SetBinding(Picker.ItemsSourceProperty, nameof(ListaFormasPago));
+
+                ListaEstacionamientos = new ObservableCollection<Parking>();
+                EstacionamientosList.ItemsSource = ListaEstacionamientos;
+
+                ListaHorasEstacionamiento = new ObservableCollection<string>();
+                BindingContext = new AppColors();
+
+                JSONResponse = new ResponseHandler();
+
+                CheckParking();
+                GetEstados();
+                GetVehiculos();
+
+                GetDataMunicipio(App.Usuario.Id_municipio);
+
+
+                txtTiempoEstacionamiento.ItemsSource = ListaHorasEstacionamiento;
+
+                if (Convert.ToString(Application.Current.Properties["LastEstadoParking"]) != "")
                 {
-                    Id_usuariof = App.Usuario.Id_usuariof,
-                    Correo = App.Usuario.Correo,
-                    Municipio = cmbMunicipio.SelectedItem.ToString(),
-                    Matricula = matricula,
-                    TiempoEstacionamiento = tiempo_estacionamientoStr,
-                    Unidad = App.MunicipioConf.Unidad,
-                    CostoEstacionamiento = CostoEstacionamiento,
-                    FormaPago = cmbFormaPago.SelectedItem.ToString(),
-                    TipoPago = new { Email = txtEmail.Text }
-                }
-            }));
-            var Connection = new APIConnection(App.URL+ this.SetParkingEndPoint);
-            await Connection.GetData(data);
-            if (!Connection.Error)
-            {
-                try
-                {
-                    var Result = new ResponseHandler();
-                    Result = JsonConvert.DeserializeObject<ResponseHandler>(Connection.Response);
-                    if (string.IsNullOrEmpty(Result.Error))
-                    {
-                        if (cmbFormaPago.SelectedItem.ToString() == "Tarjeta De Crédito/Débito")
-                        {
-                            var Urlqr = new { Mensaje = new { URL = "", Referencia = "" } };
-                            var Red = JsonConvert.DeserializeAnonymousType(Result.ResponseBody[0].ToString(), Urlqr);
-                            ReferenciaPagoTarjeta = Red.Mensaje.Referencia;
-
-                            PopupNavigation.Instance.PushAsync(new PagoTarjetaPopUp(Red.Mensaje.URL, this), true);
-                            ProcessingIndicator.IsVisible = false;
-                            btnEstacionarse.IsEnabled = true;
-                            return;
-                        }
-                        var respuesta = Result.ParseJSONToCommonResponse(Result.ResponseBody,this);
-                        if (respuesta.Count > 0)
-                        {
-                            await DisplayAlert("Información", respuesta[0].Mensaje, "Aceptar");
-                            btnMasEstacionamiento.IsVisible = false;
-                            estacionado = true;
-                            Application.Current.Properties["LastEstadoParking"]= cmbEstado.SelectedItem.ToString();
-                            LastEstado = cmbEstado.SelectedItem.ToString();
-                            Application.Current.Properties["LastMunicipioParking"] = cmbMunicipio.SelectedItem.ToString();
-                            LastMunicipio = cmbMunicipio.SelectedItem.ToString();
-                            Application.Current.Properties["LastVehiculoParking"] = txtMatricula.Text;
-                            LastVehiculo = txtMatricula.Text;
-                            Application.Current.Properties["LastFormaPagoParking"] = cmbFormaPago.SelectedItem.ToString();
-                            LastFormaPago = cmbFormaPago.SelectedItem.ToString();
-                            if (txtTiempoEstacionamiento.SelectedItem != null)
-                            {
-                                Application.Current.Properties["LastTiempoParking"] = txtTiempoEstacionamiento.SelectedItem.ToString();
-                                LastTiempo = txtTiempoEstacionamiento.SelectedItem.ToString();
-                            }
-                        }
-                        ProcessingIndicator.IsVisible = false;
-                        btnEstacionarse.IsEnabled = true;
-
-                    }
-                    else
-                    {
-                        ProcessingIndicator.IsVisible = false;
-                        btnEstacionarse.IsEnabled = true;
-                        await DisplayAlert("",Result.Error, "Aceptar");
-                        return;
-                    }
-                }
-                catch (Exception ex)
-                {
-                    ProcessingIndicator.IsVisible = false;
-                    btnEstacionarse.IsEnabled = true;
-                    await DisplayAlert("Error", "Ha ocurrido un error al obtener los datos, intentelo de nuevo "+ex.Message, "Aceptar");
-
-                }
-
-            }
-            else
-            {
-                ProcessingIndicator.IsVisible = false;
-                btnEstacionarse.IsEnabled = true;
-                await DisplayAlert("Error", "Hubo errores "+Connection.ErrorMessage, "Aceptar");
-            }
-            ProcessingIndicator.IsVisible = false;
-            btnEstacionarse.IsEnabled = true;
-            if (estacionado) { CheckParking();}
-        }
-
-        private async void GetEstados()
-        {
-            var est = new List<string>();
-            try 
-            {  
-                ProcessingIndicator.IsVisible = true;
-                var data = new StringContent(JsonConvert.SerializeObject(new { apiPass = App.apiPass }));
-                var Connection = new APIConnection(App.URL+EndPointGetEstados);
-                await Connection.GetData(data);
-                if (!Connection.Error)
-                {
-                    var Result = new ResponseHandler();
-                    Result = JsonConvert.DeserializeObject<ResponseHandler>(Connection.Response);
-                    var resultado = Result.ParseJSONToEstados(Result.ResponseBody,this);
-
-                    for (int i = 0; i < resultado.Count; i++)
-                    {
-                        ListaEstados.Add(resultado[i].Estado);
-                    }
+                    LastEstado = Convert.ToString(Application.Current.Properties["LastEstadoParking"]);
                 }
                 else
                 {
-                    ResponseHandler Result = new ResponseHandler();
-                   
-                    var resultado = Result.ParseJSONToEstados(Result.ResponseBody, this);
-
-                    for (int i = 0; i < resultado.Count; i++)
-                    {
-                        ListaEstados.Add(resultado[i].Estado);
-                    }
+                    LastEstado = App.Usuario.Estado;
                 }
-            }
-            catch (Exception ex)
+
+                if (Convert.ToString(Application.Current.Properties["LastMunicipioParking"]) != "")
+                {
+                    LastMunicipio = Convert.ToString(Application.Current.Properties["LastMunicipioParking"]);
+                }
+                else
+                {
+                    LastMunicipio = App.Usuario.Municipio;
+                }
+
+                NotificadoNuevoTiempo = Convert.ToBoolean(Application.Current.Properties["NotificadoNuevoTiempo"]);
+
+                LastVehiculo = Convert.ToString(Application.Current.Properties["LastVehiculoParking"]);
+                LastFormaPago = Convert.ToString(Application.Current.Properties["LastFormaPagoParking"]);
+                LastTiempo = Convert.ToString(Application.Current.Properties["LastTiempoParking"]);
+
+
+                string Municipio = "";
+
+                if (cmbMunicipio.SelectedIndex != -1)
+                {
+                    Municipio = cmbMunicipio.SelectedItem.ToString();
+                }
+                else if (LastMunicipio != "")
+                {
+                    Municipio = LastMunicipio;
+                }
+                else
+                {
+                    Municipio = App.Usuario.Municipio;
+                }
+
+                GetSaldoMonedero(Municipio);
+            }catch (Exception ex)
             {
-                await DisplayAlert("Error", "No se puede procesar la operación, intentelo mas tarde", "Aceptar");
-                this.cmbEstado.ItemsSource = est;
-                ProcessingIndicator.IsVisible = false;
-                return;
+                DisplayAlert("Error", ex.Message + " En " + ex.Source, "Aceptar");
             }
-            this.cmbEstado.ItemsSource = ListaEstados;
-            SetDefaultParking();
-            ProcessingIndicator.IsVisible = false;
-            return;
+		}
 
-        }
+		protected override void OnDisappearing()
+		{
+			base.OnDisappearing();
 
+			if (TieneEstacionamiento)
+			{
+				CheckEndTime();
+			}
+		}
 
-        private async void GetMunicipios(object sender, EventArgs args)
+        async Task GetDataMunicipio(long IdMunicipio)
         {
-            ProcessingIndicator.IsVisible = true;
-            var estadoSelected = cmbEstado.SelectedItem.ToString();
-            if (!estadoSelected.ToString().Equals(""))
+            await ConfigMunicipio.GetConfigMunicipio(App.Usuario.Id_municipio, this);
+
+            try
             {
-                try
-                {
-                    var data = new StringContent(JsonConvert.SerializeObject(new { apiPass = App.apiPass, data = new { Estado = estadoSelected } }));
-                    var Connection = new APIConnection(App.URL + EndPointGetMunicipios);
-                    await Connection.GetData(data);
-                    if (!Connection.Error)
-                    {
-                        var Result = new ResponseHandler();
-                        Result = JsonConvert.DeserializeObject<ResponseHandler>(Connection.Response);
-                        var resultado = Result.ParseJSONToMunicipios(Result.ResponseBody,this);
-                        for (int i = 0; i < resultado.Count; i++)
-                        {
-                            ListaMunicipios.Add(resultado[i].Municipio);
-                        }
-
-                    }
-                    else
-                    {
-                        ResponseHandler Result = new ResponseHandler();
-                        var resultado = Result.ParseJSONToMunicipios(Result.ResponseBody, this);
-                        for (int i = 0; i < resultado.Count; i++)
-                        {
-                            ListaMunicipios.Add(resultado[i].Municipio);
-                        }
-                    }
-                }
-                catch (Exception e)
-                {
-                    await DisplayAlert("Error", "No se puede procesar la operación, intentelo mas tarde", "Aceptar");
-
-                    this.cmbMunicipio.ItemsSource = ListaMunicipios;
-                    ProcessingIndicator.IsVisible = false;
-                    return;
-                }
-
-                this.cmbMunicipio.ItemsSource = ListaMunicipios;
+                SetConfigMunicipio();
                 SetDefaultParking();
-                ProcessingIndicator.IsVisible = false;
-            
-            }
-            return;
-        }
-
-        private async void GetVehiculos()
-        {
-            ProcessingIndicator.IsVisible = true;
-            var data = new StringContent(JsonConvert.SerializeObject(new { apiPass = App.apiPass, data = new { Id_usuariof = App.Usuario.Id_usuariof, Correo = App.Usuario.Correo } }));
-            var Connection = new APIConnection(App.URL + this.GetVehiculosEndPoint);
-            await Connection.GetData(data);
-            if (!Connection.Error)
-            {
-            
-                try
-                {
-                    var Result = new ResponseHandler();
-                    Result = JsonConvert.DeserializeObject<ResponseHandler>(Connection.Response);
-                    if (string.IsNullOrEmpty(Result.Error))
-                    {
-                        ObservableCollection<Vehiculo> respuesta = Result.ParseJSONToVehiculos(Result.ResponseBody,this);
-                        this.ListaVehiculos.Clear();
-                        for (int i = 0; i < respuesta.Count; i++)
-                        {
-                            ListaVehiculos.Add(respuesta[i].Matricula + " ~ " + respuesta[i].Modelo);
-                        }
-
-                        ProcessingIndicator.IsVisible = false;
-                    }
-                    else
-                    {
-                        ProcessingIndicator.IsVisible = false;
-                        await DisplayAlert("Error", Result.Error, "Aceptar");
-                        return;
-                    }
-                }
-                catch (Exception ex)
-                {
-                    ProcessingIndicator.IsVisible = false;
-                    await DisplayAlert("Error", "Ha ocurrido un error al obtener los datos, intentelo de nuevo "+ ex.Message, "Aceptar");
-
-                }
-
-            }
-            else
-            {
-                ProcessingIndicator.IsVisible = false;
-                await DisplayAlert("Error", "Hubo errores " + Connection.ErrorMessage, "Aceptar");
-            }
-
-            cmbVehiculo.ItemsSource = ListaVehiculos;
-        }
-
-
-        private async Task<bool> ValidarFieldsEstacionarse()
-        {
-
-            try
-            {
-                if (cmbEstado.SelectedIndex==-1)
-                {
-                    await DisplayAlert("Error", "Para continuar seleccione el Estado", "Aceptar");
-                    return false;
-                }
-
-                if (cmbMunicipio.SelectedIndex == -1)
-                {
-                    await DisplayAlert("Error", "Seleccione un Municipio", "Aceptar");
-                    return false;
-                }
-                if (string.IsNullOrEmpty(txtMatricula.Text) || string.IsNullOrWhiteSpace(txtMatricula.Text))
-                {
-                    await DisplayAlert("Error", "Ingrese una matrícula para activar estacionamiento.\r\n Si cuenta con vehiculos asociados, seleccionelo desde el botón de la derecha", "Aceptar");
-
-                    return false;
-                }
-
-                if (cmbFormaPago.SelectedIndex == -1)
-                {
-                    await DisplayAlert("Error", "Seleccione cómo se realizará su pago", "Aceptar");
-
-                    return false;
-                }
-
-                
-                if (txtTiempoEstacionamiento.SelectedIndex == -1 && !IsCustomTime)
-                {
-
-                    await DisplayAlert("Error", "Seleccione cuánto tiempo estará estacionado", "Aceptar");
-
-                    return false;
-                }
-                else if(txtTiempoEstacionamiento.SelectedIndex != -1 && !IsCustomTime)
-                {
-                    int minutos = Int32.Parse(txtTiempoEstacionamiento.SelectedItem.ToString().Split(' ')[0].Trim());
-                    if (minutos <= 0)
-                    {
-                        await DisplayAlert("Error", "El tiempo de estacionamiento debe ser un valor mayor que cero", "Aceptar");
-                        return false;
-                    }
-                    else
-                    {
-                        return true;
-                    }
-                }
-                
-
-
-                if (txtOtroTiempoEstacionamiento.Text == "" || txtOtroTiempoEstacionamiento.Text == null)
-                {
-                    if (IsCustomTime)
-                    {
-                        await DisplayAlert("Error", "Indique cuánto tiempo estará estacionado", "Aceptar");
-                        return false;
-                    }
-                    
-                }
-
-                if (txtOtroTiempoEstacionamiento.Text != null || txtOtroTiempoEstacionamiento.Text != "")
-                {
-                    if (IsCustomTime)
-                    {
-                        int minutos = Int32.Parse(txtOtroTiempoEstacionamiento.Text.Trim());
-                        if (minutos <= 0)
-                        {
-                            await DisplayAlert("Error", "El tiempo de estacionamiento debe ser un valor mayor que cero", "Aceptar");
-                            return false;
-                        }
-                        else
-                        {
-                            return true;
-                        }
-
-                    }
-                }
-                return false;
             }
             catch (Exception ex)
             {
-                await DisplayAlert("Error", "Lo sentimos, ha ocurrido un error, intentelo de nuevo", "Aceptar"); 
-                return false;
+                await DisplayAlert("Error", ex.Message + " En " + ex.Source, "Ok");
             }
 
         }
 
-
-        private bool ValidarPagoTarjeta()
+        void SetConfigMunicipio()
         {
-            if (cmbFormaPago.SelectedIndex != -1)
-            {
-                if(cmbFormaPago.SelectedItem.ToString() == "Tarjeta De Crédito" && string.IsNullOrEmpty(txtEmail.Text))
-                {
-                    DisplayAlert("", "Para hacer su pago con tarjeta ingrese un correo electrónico", "Aceptar");
-                    txtEmail.Focus();
-                    return false;
-                }
-                
-            }
-            return true;
-        }
+            ListaHorasEstacionamiento.Clear();
 
-        private void btnTiempoManual_Clicked(object sender, EventArgs e)
-        {
-
-            if (IsCustomTime)
+            if (App.MunicipioConf.Unidad == "hr")
             {
-                txtOtroTiempoEstacionamiento.IsVisible = false;
-                lblLeyendaTiempoEstacionamiento.IsVisible = false;
-                txtTiempoEstacionamiento.IsVisible = true;
-                IsCustomTime = false;
-                txtOtroTiempoEstacionamiento.Text = string.Empty;
-                lblCostoEstacionamiento.Text = CalculaCostoEstacionamiento(0).ToString();
+                ListaHorasEstacionamiento.Add("1 Hora");
+                ListaHorasEstacionamiento.Add("2 Horas");
+                ListaHorasEstacionamiento.Add("3 Horas");
+                ListaHorasEstacionamiento.Add("4 Horas");
+                ListaHorasEstacionamiento.Add("5 Horas");
+                ListaHorasEstacionamiento.Add("6 Horas");
+                ListaHorasEstacionamiento.Add("7 Horas");
+                ListaHorasEstacionamiento.Add("8 Horas");
+                ListaHorasEstacionamiento.Add("9 Horas");
+                ListaHorasEstacionamiento.Add("10 Horas");
+
+                lblLeyendaTiempoEstacionamiento.Text = "Horas";
             }
             else
             {
-                txtOtroTiempoEstacionamiento.IsVisible = true;
-                lblLeyendaTiempoEstacionamiento.IsVisible = true;
-                txtTiempoEstacionamiento.IsVisible = false;
-                IsCustomTime = true;
-            }
-        }
+                ListaHorasEstacionamiento.Add("15 Minutos");
+                ListaHorasEstacionamiento.Add("30 Minutos");
+                ListaHorasEstacionamiento.Add("45 Minutos");
+                ListaHorasEstacionamiento.Add("60 Minutos");
+                ListaHorasEstacionamiento.Add("120 Minutos");
 
-        private void txtOtroTiempoEstacionamiento_TextChanged(object sender, EventArgs e)
-        {
-            if (!string.IsNullOrEmpty(txtOtroTiempoEstacionamiento.Text))
-            {
-                if (txtOtroTiempoEstacionamiento.Text.IndexOf('-') != -1)
-                {
-                    txtOtroTiempoEstacionamiento.Text = txtOtroTiempoEstacionamiento.Text.Remove(txtOtroTiempoEstacionamiento.Text.IndexOf('-'), 1);
-                }
-                if (txtOtroTiempoEstacionamiento.Text.IndexOf('.') != -1)
-                {
-                    txtOtroTiempoEstacionamiento.Text = txtOtroTiempoEstacionamiento.Text.Remove(txtOtroTiempoEstacionamiento.Text.IndexOf('.'), 1);
-                }
-                if (txtOtroTiempoEstacionamiento.Text.IndexOf(',') != -1)
-                {
-                    txtOtroTiempoEstacionamiento.Text = txtOtroTiempoEstacionamiento.Text.Remove(txtOtroTiempoEstacionamiento.Text.IndexOf(','), 1);
-                }
-                if (txtOtroTiempoEstacionamiento.Text.Length > 0)
-                {
-                    try
-                    {
-                        CostoEstacionamiento = CalculaCostoEstacionamiento(Int32.Parse(txtOtroTiempoEstacionamiento.Text.Trim()));
-                        lblCostoEstacionamiento.Text = "$" + CostoEstacionamiento.ToString(string.Format("F{0}", 2));
-                    }
-                    catch
-                    {
-                    }
-                    
-
-                }
-            }
-        }
-
-        private void btnShowVehiculos_Clicked(object sender, EventArgs e)
-        {
-            cmbVehiculo.Focus();
-        }
-
-        private void cmbVehiculo_SelectedIndexChanged(object sender, EventArgs e)
-        {
-            if (cmbVehiculo.SelectedIndex != -1)
-            {
-                var itemSeleccionado = cmbVehiculo.SelectedItem.ToString();
-                if (!itemSeleccionado.ToString().Equals("") && cmbVehiculo.ItemsSource.Count > 0)
-                {
-                    var array = itemSeleccionado.ToString().Split('~');
-
-                    this.txtMatricula.Text = array[0].Trim();
-                    cmbVehiculo.SelectedIndex = -1;
-                }
-                else
-                {
-                    this.txtMatricula.Text = "";
-                }
-
-            }
-        }
-
-        private async void GetSaldoMonedero(string Municipio)
-        {
-            ProcessingIndicator.IsVisible = true;
-            var data = new StringContent(JsonConvert.SerializeObject(new { apiPass = App.apiPass, data = new { Id_usuariof = App.Usuario.Id_usuariof, Municipio = Municipio } }));
-            var Connection = new APIConnection(App.URL + this.GetSaldoMonederoEndPoint);
-            await Connection.GetData(data);
-            if (!Connection.Error)
-            {
-
-                try
-                {
-                    var saldoMonederoVacio = new { SaldoMonedero = new SaldoMonedero() };
-                  
-                    var Red = new { ResponseBody = saldoMonederoVacio, Error = "" };
-                    var response = JsonConvert.DeserializeAnonymousType(Connection.Response, Red);
-
-                    string Error = response.Error.ToString();
-
-                    if (string.IsNullOrEmpty(Error))
-                    {
-
-                        SaldoMonedero saldoMonedBServer = response.ResponseBody.SaldoMonedero;
-                        lblSaldoMonedero.Text = saldoMonedBServer.Saldo.ToString();
-                        if (saldoMonedBServer.Saldo == 0)
-                        {
-                            lblSaldoMonedero.TextColor = Color.Red;
-                        }
-                        else
-                        {
-                            lblSaldoMonedero.TextColor = Color.Green;
-
-                        }
-
-                        lblUnidadesSaldoMonedero.Text = saldoMonedBServer.ShortPrintableUnidad();
-                        ProcessingIndicator.IsVisible = false;
-                        btnMasEstacionamiento.IsVisible = false;
-                    }
-                    else
-                    {
-
-                        ProcessingIndicator.IsVisible = false;
-                        await DisplayAlert("Error", Error, "Aceptar");
-                        return;
-                    }
-                }
-                catch (Exception ex)
-                {
-
-                    ProcessingIndicator.IsVisible = false;
-                    await DisplayAlert("Error", "Ha ocurrido un error al obtener los datos, intentelo de nuevo "+ex.Message, "Aceptar");
-
-                }
-
-            }
-            else
-            {
-                ProcessingIndicator.IsVisible = false;
-                await DisplayAlert("Error", "Hubo errores " + Connection.ErrorMessage, "Aceptar");
-            }
-        
-        }
-
-        private async void Switch_Toggled(object sender, ToggledEventArgs e)
-        {
-            if (this.txtMatricula.Text != "" && this.swthGuardarVehiculo.IsToggled)
-            {
-                var confirmar = await DisplayAlert("Acción Requerida", "¿Desea agregar la información de su vehículo ahora?\r\nPuede hacerlo tambien desde la sección de Vehículos.", "Ahora", "Más Tarde");
-                if (confirmar)
-                {
-                    await PopupNavigation.PushAsync(new VehiculoPopUp(this.txtMatricula, this.swthGuardarVehiculo), true);
-                }
-                else
-                {
-                    GuardarDatosVehiculo();
-                }
-
-            }
-        }
-
-        private void btnCancelarEstacionamiento_Clicked(object sender, EventArgs e)
-        {
-            if (TieneEstacionamiento)
-            {
-
-                this.PanelEstacionarse.IsVisible = false;
-                this.PanelInfoEstacionado.IsVisible = true;
+                lblLeyendaTiempoEstacionamiento.Text = "Minutos";
             }
 
-        }
-
-        private async void cmbFormaPago_SelectedIndexChanged(object sender, EventArgs e)
-        {
+            txtTiempoEstacionamiento.ItemsSource = ListaHorasEstacionamiento;
             
-            if (cmbFormaPago.SelectedItem.ToString() == "Tarjeta De Crédito/Débito")
-            {
-                
-                DisplayDatosPagoTarjeta();
-                btnEstacionarse.Text = "Pagar Estacionamiento";
-                
-            }
-            else
-            {
-
-                panelDatosPagoTarjeta.IsVisible = false;
-                btnEstacionarse.Text = "Iniciar Estacionamiento";
-            }
-
-            if (cmbFormaPago.SelectedItem.ToString() == "Tiempo De Monedero")
-            {
-                String municipio = "";
-                if (this.cmbMunicipio.SelectedIndex != -1)
-                {
-                    municipio = cmbMunicipio.SelectedItem.ToString();
-                }
-                else
-                {
-                    municipio = App.Usuario.Municipio;
-                }
-                GetSaldoMonedero(municipio);
-                panelSaldoMonedero.IsVisible = true;
-            }
-            else
-            {
-                if (cmbFormaPago.SelectedItem.ToString().ToUpper() == "BONO BIENVENIDA")
-                {
-                    SetSaldoBono(Bono);
-                    panelSaldoMonedero.IsVisible = true;
-                    await ValidarBonoMatricula(txtMatricula.Text);
-                }
-                else
-                {
-                    panelSaldoMonedero.IsVisible = false;
-                }
-            }
+           
         }
 
-        public void DisplayDatosPagoTarjeta()
+        private async void AbrirEstacionarse(object Sender, EventArgs args)
         {
-
-            this.panelDatosPagoTarjeta.IsVisible = false;
-            this.txtEmail.Text = App.Usuario.Correo;
+            await Navigation.PushAsync(new Estacionarse());
         }
 
-        private void btnMasEstacionamiento_Clicked(object sender, EventArgs e)
+        private async void AbrirPerfil(object Sender, EventArgs args)
         {
-            PanelInfoEstacionado.IsVisible = false;
-            PanelEstacionarse.IsVisible = true;
-            SetDefaultParking();
-            btnCancelarEstacionamiento.IsVisible = true;
+            await Navigation.PushAsync(new Perfil());
         }
 
-        private void txtTiempoEstacionamiento_SelectedIndexChanged(object sender, EventArgs e)
+        private void CerrarSesion(object Sender, EventArgs args)
         {
-            if (txtTiempoEstacionamiento.SelectedItem != null)
-            {
-                string[] selString = txtTiempoEstacionamiento.SelectedItem.ToString().Split(' ');
-                CostoEstacionamiento = CalculaCostoEstacionamiento(Int32.Parse(selString[0].Trim()));
-
-                lblCostoEstacionamiento.Text = "$"+CostoEstacionamiento.ToString(string.Format("F{0}", 2));
-            }
+            App.UserLoged = false;
+            Application.Current.Properties["KeepSessionActive"] = 0;
+            App.KeepSessionActive = false;
+            Application.Current.MainPage = new Login();
         }
 
-        private void cmbMunicipio_SelectedIndexChanged(object sender, EventArgs e)
+        async void AbrirVehiculos(object Sender, EventArgs Args)
         {
-            if (cmbMunicipio.SelectedIndex != -1)
-            {
-                GetSaldoMonedero(cmbMunicipio.SelectedItem.ToString());
-                GetInfoBonoUsuario();
-            }
-
+            await Navigation.PushAsync(new Vehiculos());
         }
 
-        private void SetFormaPagoDefault()
+        private async void AbrirFormasPago(object Sender, EventArgs Args)
         {
-            if (this.cmbFormaPago.ItemsSource != null)
-            {
-                if (LastFormaPago != "")
-                {
-                    for (int i = 0; i < cmbFormaPago.ItemsSource.Count; i++)
-                    {
-                        if (cmbFormaPago.ItemsSource[i].ToString() == LastFormaPago)
-                        {
-                            cmbFormaPago.SelectedIndex = i;
-                        }
-                    }
-                }
-            }
+            await Navigation.PushAsync(new TarjetaConfig());
         }
 
-        private void SetDefaultParking()
+        private async void AbrirInfracciones(object Sender, EventArgs Args)
         {
+            await Navigation.PushAsync(new Infracciones());
+        }
+
+        //SE EJECUTA CADA VEZ QUE SE ABRE LA PAGINA
+        private async void CheckParking()
+		{
+			string municipio = App.Usuario.Id_municipio.ToString();
+
+			ProcessingIndicator.IsVisible = true;
+
+            StringContent stringContent = new StringContent(JsonConvert.SerializeObject(new { token = "12345", DataSet = new { Id_usuariof = App.Usuario.Id_usuariof, IdMunicipio = municipio, Parameter = 4 } }));
+
+			Connection = new APIConnection("https://service.example/" + CheckParkingEndPoint);
+			await Connection.GetData(stringContent);
+
+			if (!Connection.Error)
+			{
+				try {
+                    JSONResponse = JsonConvert.DeserializeObject<ResponseHandler>(Connection.Response);
+
+					if (string.IsNullOrEmpty(JSONResponse.Error))
+					{
+						List<Parking> tempList = JSONResponse.ParseJSONToParking(JSONResponse.ResponseBody, this);
+
+						if (tempList.Count > 1)
+						{
+							ListaEstacionamientos.Clear();
+
+							for (int cont = 0; cont < tempList.Count; cont++)
+							{
+								ListaEstacionamientos.Add(tempList[cont]);
+							}
+
+							EstacionamientosList.HeightRequest = (210 * tempList.Count) + (20 * tempList.Count);
+
+							PanelInfoEstacionado.IsVisible = false;
+							PanelEstacionamientosList.IsVisible = true;
+						}
+						else
+						{
+							PanelEstacionamientosList.IsVisible = false;
+						}
+
+						if (tempList.Count > 0)
+						{
+							lblMatriculaEstacionamiento.Text = "Activado para el vehículo " + tempList[0].Matricula;
+							lblFechaActivacion.Text = tempList[0].FechaEstacionamiento.ToString("dddd dd \"de\" MMMM \"de\" yyyy", new CultureInfo("es-MX"));
+							lblMunicipioActivacion.Text = tempList[0].Municipio;
+							lblHoraActivacion.Text = new DateTime(tempList[0].HoraInicio.Ticks).ToString("dddd dd \"de\" MMMM \"de\" yyyy \"a las\" hh:mm tt");
+							lblHoraFinActivacion.Text = new DateTime(tempList[0].HoraFin.Ticks).ToString("dddd dd \"de\" MMMM \"de\" yyyy \"a las\" hh:mm tt");
+                            if (tempList[0].TiempoComprado > 1)
+                            {
+                                lblTiempo.Text = tempList[0].TiempoComprado.ToString() + " Horas";
+                            }
+                            else
+                            {
+                                
+                                lblTiempo.Text = tempList[0].TiempoComprado.ToString() + " Hora";
+
+                            }
+
+							TiempoDeEstacionamiento = tempList[0].TiempoComprado;
+							HoraInicioEstacionamiento = tempList[0].HoraInicio;
+							HoraFinEstacionamiento = tempList[0].HoraFin;
+							TieneEstacionamiento = true;
+
+							TiempoMaximoEst = TiempoDeEstacionamiento * 60 * 60;
+
+							RunTimer();
+						}
+						else
+						{
+							await DisplayAlert("Error", "Ha ocurrido un error inesperado, intentelo de nuevo.", "Aceptar");
+						}
+					}
+				}
+				catch (Exception ex)
+				{
+					await DisplayAlert("Error", "Ocurrió un problema al actualizar los datos, intentelo nuevamente... " + ex.Message, "Aceptar");
+				}
+			}
+			else
+			{
+				await DisplayAlert("Error", "Ha ocurrido un problema: " + Connection.ErrorMessage, "Aceptar");
+			}
+
+			Connection = null;
+				
+			if (TieneEstacionamiento)
+			{
+				if (ListaEstacionamientos.Count > 1)
+				{
+					PanelInfoEstacionado.IsVisible = false;
+				}
+				else
+				{
+					PanelInfoEstacionado.IsVisible = true;
+				}
+
+				PanelEstacionarse.IsVisible = false;
+
+				initiateProgressUpdate();
+
+				if (!stopWatch.IsRunning)
+				{
+					stopWatch.Start();
+				}
+			}
+			else
+			{
+				PanelEstacionarse.IsVisible = true;
+				PanelInfoEstacionado.IsVisible = false;
+				PanelEstacionamientosList.IsVisible = false;
+
+				if (stopWatch.IsRunning)
+				{
+					stopWatch.Stop();
+				}
+			}
+
+			ProcessingIndicator.IsVisible = false;
+		}
+
+		private void RunTimer()
+		{
+			ITimerService myTimer;
+			myTimer = DependencyService.Get<ITimerService>();
+
+			Device.StartTimer(new TimeSpan(0, 0, defaultTimespan), () =>
+			{
+				if (stopWatch.IsRunning)
+				{
+					if (stopWatch.Elapsed.Seconds >= 1)
+					{
+						if (TieneEstacionamiento && (TimeRemmain.TotalSeconds >= 0))
+						{
+							TimeRemmain = HoraFinEstacionamiento - DateTime.Now;
+							string DayWord = "";
+							if (TimeRemmain.Days > 0)
+							{
+								if (TimeRemmain.Days == 1)
+								{
+									DayWord = " Dia ";
+								}
+								else
+								{
+									DayWord = " Dias ";
+								}
+							}
+
+							string HoursWord;
+							if (TimeRemmain.Hours == 1)
+							{
+								HoursWord = " Hora ";
+							}
+							else
+							{
+								HoursWord = " Horas ";
+							}
+
+							string MinutesWord;
+							if (TimeRemmain.Minutes == 1)
+							{
+								MinutesWord = " Minuto ";
+							}
+							else
+							{
+								MinutesWord = " Minutos ";
+							}
+
+							string SegundosWord;
+							if (TimeRemmain.Seconds == 1)
+							{
+								SegundosWord = " Segundo ";
+							}
+							else
+							{
+								SegundosWord = " Segundos ";
+							}
+
+							if (TimeRemmain.Days > 0)
+							{
+								lblTiempoRestante.Text = TimeRemmain.ToString("dd") + DayWord + TimeRemmain.ToString("hh") + HoursWord + TimeRemmain.ToString("mm") + MinutesWord + TimeRemmain.ToString("ss") + SegundosWord;
+							}
+							else
+							{
+								lblTiempoRestante.Text = TimeRemmain.ToString("hh") + HoursWord + TimeRemmain.ToString("mm") + MinutesWord + TimeRemmain.ToString("ss") + SegundosWord;
+							}
+
+							TiempoTrascurridoEst = (int)TimeRemmain.TotalSeconds;
+							canvas.InvalidateSurface();
+
+							CheckEndTime();
+						}
+						else
+						{
+							CheckEndTime();
+							stopWatch.Stop();
+						}
+					}
+				}
+
+				return true;
+			});
+		}
+
+		private void CheckEndTime()
+		{
+			
+			double EstRemmain = TimeRemmain.TotalMinutes;
+			double TotalEstMinutos = Convert.ToDouble(TiempoDeEstacionamiento * 60);
+
+			PercentageRun = ((EstRemmain * 100) / TotalEstMinutos);
+
+			if (TimeRemmain.TotalMinutes <= 40)
+			{
+				NotifiedLowTime = true;
+			}
+			
+			btnMasEstacionamiento.IsVisible = true;
+
+			if (TimeRemmain.TotalMilliseconds <= 0)
+			{
+				TieneEstacionamiento = false;
+				if (!TieneEstacionamiento)
+				{
+					PanelEstacionarse.IsVisible = true;
+					PanelInfoEstacionado.IsVisible = false;
+		           
+					if (stopWatch.IsRunning)
+					{
+						stopWatch.Stop();
+					}
+				}
+			}
+		}
+
+		private async void OnCanvasViewPaintSurfaceAsync(object sender, SKPaintSurfaceEventArgs args1)
+		{
+			args = args1;
+			await drawGaugeAsync();
+		}
+
+        public async Task drawGaugeAsync()
+        {
+            int viewPortHeight = 150;
+            int radius = 500;
+            int strokeWidth = 25;
+            int HoraFontSize = 220;
+            int minuteFontSize = 70;
+            int MessageFontSize = 80;
+            int yoursTextY = 200;
+            int yaxisTextY = 100;
+            float startAngle = -220;
+            float sweepAngle = 260;
+
             try
             {
-                if (this.cmbEstado.ItemsSource != null)
-                {
-                    for (int i = 0; i < cmbEstado.ItemsSource.Count; i++)
-                    {
-                        if (cmbEstado.ItemsSource[i].ToString() == LastEstado)
-                        {
-                            cmbEstado.SelectedIndex = i;
-                        }
+                SKImageInfo info = args.Info;
+                SKSurface surface = args.Surface;
+                SKCanvas canvas = surface.Canvas;
 
-                    }
-                }
-                if (this.cmbMunicipio.ItemsSource != null)
+                progressUtils.setDevice(info.Height, info.Width);
+
+                canvas.Clear();
+
+                float FactHeight = progressUtils.getFactoredHeight(viewPortHeight);
+                int radians = info.Width / 2;
+                float fradious = progressUtils.getFactoredHeight(radius);
+                int left = (int)(radians - fradious);
+                int top = (int)(fradious - fradious + FactHeight);
+                int right = (int)(radians + fradious);
+                int bottom = (int)(fradious + fradious + FactHeight);
+
+                SKPaint grayPaint = new SKPaint
                 {
-                    for (int i = 0; i < cmbMunicipio.ItemsSource.Count; i++)
-                    {
-                        if (cmbMunicipio.ItemsSource[i].ToString() == LastMunicipio)
-                        {
-                            cmbMunicipio.SelectedIndex = i;
-                        }
-                    }
-                }
-                if (this.cmbVehiculo.ItemsSource != null)
+                    Style = SKPaintStyle.Stroke,
+                    Color = Xamarin.Forms.Color.FromHex("#c2c2d6").ToSKColor(),
+                    StrokeWidth = progressUtils.getFactoredWidth(strokeWidth),
+                    StrokeCap = SKStrokeCap.Round
+                };
+
+                string barColor;
+                if (PercentageRun >= 50)
                 {
-                    if(LastVehiculo != "")
-                    {
-                        for (int i = 0; i < cmbVehiculo.ItemsSource.Count; i++)
-                        {
-                            if (cmbVehiculo.ItemsSource[i].ToString().Split('~')[0].Trim() == LastVehiculo)
-                            {
-                                cmbVehiculo.SelectedIndex = i;
-                            }
-                        }
-                    }
+                    barColor = "#05c782";
+
                 }
-                if (this.cmbFormaPago.ItemsSource != null)
+                else if ((TimeRemmain.TotalMinutes >= 10 && PercentageRun <= 50))
                 {
-                    if (LastFormaPago != "")
-                    {
-                        for (int i = 0; i < cmbFormaPago.ItemsSource.Count; i++)
-                        {
-                            if (cmbFormaPago.ItemsSource[i].ToString() == LastFormaPago)
-                            {
-                                cmbFormaPago.SelectedIndex = i;
-                            }
-                        }
-                    }
+                    barColor = "#ffdb4d";
+                }
+                else
+                {
+                    barColor = "ff4d4d";
                 }
 
-                if (this.txtTiempoEstacionamiento.ItemsSource != null)
+                SKPaint accentPaint = new SKPaint
                 {
-                    if (LastTiempo != "")
-                    {
-                        for (int i = 0; i < txtTiempoEstacionamiento.ItemsSource.Count; i++)
-                        {
-                            if (txtTiempoEstacionamiento.ItemsSource[i].ToString() == LastTiempo)
-                            {
-                                txtTiempoEstacionamiento.SelectedIndex = i;
-                            }
-                        }
-                    }
+                    Style = SKPaintStyle.Stroke,
+                    Color = Xamarin.Forms.Color.FromHex(barColor).ToSKColor(),
+                    StrokeWidth = progressUtils.getFactoredWidth(strokeWidth),
+                    StrokeCap = SKStrokeCap.Round
+                };
+
+                SKRect rect = new SKRect((float)left, top, right, bottom);
+                SKPath grayPath = new SKPath();
+                grayPath.AddArc(rect, startAngle, sweepAngle);
+                canvas.DrawPath(grayPath, grayPaint);
+
+                SKPath accentPath = new SKPath();
+
+                accentPath.AddArc(rect, startAngle, (float)progressUtils.getSweepAngle(Convert.ToInt32(TiempoMaximoEst), TiempoTrascurridoEst));
+                canvas.DrawPath(accentPath, accentPaint);
+
+                using (SKPaint hourtextPaint = new SKPaint())
+                {
+                    hourtextPaint.Style = SKPaintStyle.Fill;
+                    hourtextPaint.IsAntialias = true;
+                    hourtextPaint.Color = SKColor.Parse("#676a69");
+                    hourtextPaint.TextAlign = SKTextAlign.Center;
+                    hourtextPaint.TextSize = progressUtils.getFactoredHeight(HoraFontSize);
+                    hourtextPaint.Typeface = SKTypeface.FromFamilyName("Arial", SKFontStyleWeight.Bold, SKFontStyleWidth.Normal, SKFontStyleSlant.Upright);
+                    canvas.DrawText((TiempoTrascurridoEst / 60).ToString(), radians, fradious + progressUtils.getFactoredHeight(yaxisTextY), hourtextPaint);
+                }
+
+                using (SKPaint minutetextPaint = new SKPaint())
+                {
+                    minutetextPaint.Style = SKPaintStyle.Fill;
+                    minutetextPaint.IsAntialias = true;
+                    minutetextPaint.Color = SKColor.Parse("#676a69");
+                    minutetextPaint.TextAlign = SKTextAlign.Center;
+                    minutetextPaint.TextSize = progressUtils.getFactoredHeight(minuteFontSize);
+                    canvas.DrawText("Minutos Restantes", radians, fradious + progressUtils.getFactoredHeight(yoursTextY), minutetextPaint);
+                }
+
+
+                using (SKPaint Messagetext = new SKPaint())
+                {
+                    Messagetext.Style = SKPaintStyle.Fill;
+                    Messagetext.IsAntialias = true;
+                    Messagetext.Color = SKColor.Parse("#e2797a");   // lightRed
+                    Messagetext.TextAlign = SKTextAlign.Center;
+                    Messagetext.TextSize = progressUtils.getFactoredHeight(MessageFontSize);
                 }
             }
-            catch(Exception ex)
+            catch (Exception ex)
             {
+
             }
-        }
-
-        private void btnOtro_Clicked(object sender, EventArgs e)
-        {
-            this.PanelEstacionarse.IsVisible = true;
-            this.PanelInfoEstacionado.IsVisible = false;
-            btnCancelarEstacionamiento.IsVisible = true;
-
 
         }
     }

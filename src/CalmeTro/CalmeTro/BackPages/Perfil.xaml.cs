@@ -1,674 +1,323 @@
+using Newtonsoft.Json;
+using CalmeTro.Connections;
+using CalmeTro.ResponseHandlers;
 using System;
-using System.Diagnostics;
-using GestionarUsuarios.Model;
-using Plugin.DeviceInfo;
-using Rg.Plugins.Popup.Contracts;
+using System.Collections.Generic;
+using System.Net.Http;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 namespace CalmeTro.BackPages
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Perfil : ContentPage
     {
-        private ImageButton btnCambiarNombreImage;
-        private Button btnCambiarNombre;
-        private Entry txtNombre;
-        private ImageButton btnCambiarApellidosImage;
-        private Button btnCambiarApellidos;
-        private Entry txtApellidos;
-        private Entry txtEmail;
-        private Button btnCambiarPassword;
-        private StackLayout LayoutNewPass;
-        private Entry txtNewPassword;
-        private StackLayout LayoutConfirmNewPass;
-        private Entry txtConfirmNewPassword;
-        private Entry txtPassword;
-        private Button btnGuardarCambios;
-        private AbsoluteLayout ProcessingIndicator;
-
-        private Boolean isPasswordCorrect;
-        private Boolean isNameCorrect;
-        private Boolean isLastNameCorrect;
-        private Boolean isConfirmNewPasswordCorrect;
-        private Boolean isNewPasswordCorrect = true;
-        private User user;
-        public Perfil(User user)
+        bool ModificaNombre;
+        bool ModificaApellidos;
+        bool ModificaPassword;
+        bool DataSaved;
+        string EndPointUpdateUser="UsuarioFinal/api/Users/updateUser";
+        public Perfil()
         {
-            InitializeComponent();
-            this.user = user;
-            LoadData();
+            this.InitializeComponent();
+            this.BindingContext = new TypesClasses.AppColors();
+            txtNombre.Text = App.Usuario.Nombre;
+            txtApellidos.Text = App.Usuario.Apellido;
+            txtEmail.Text = App.Usuario.Correo;
         }
-
-        /// <summary>
-        /// Construye la interfaz de la pagina de gestion del perfil.
-        /// </summary>
-        private void InitializeComponent()
+        
+        async void GuardarCambios(object Sender, EventArgs Args)
         {
-            Title = "Gestión del Perfil";
-
-            // Cabecera con titulo e imagen
-            var lblTitulo = CrearEtiqueta("Gestionar Perfil", Device.GetNamedSize(NamedSize.Large, typeof(Label)), "CantarellBold");
-            lblTitulo.VerticalOptions = LayoutOptions.FillAndExpand;
-            lblTitulo.HorizontalOptions = LayoutOptions.FillAndExpand;
-            lblTitulo.HorizontalTextAlignment = TextAlignment.Center;
-
-            var layoutTitulo = new StackLayout { Children = { lblTitulo } };
-            FlexLayout.SetShrink(layoutTitulo, 20f);
-
-            var layoutImagen = new StackLayout
+            if (ModificaNombre || ModificaApellidos || ModificaPassword)
             {
-                WidthRequest = 90,
-                HeightRequest = 90,
-                Children =
+                if (CheckPass()&&ValidarFields())
                 {
-                    new Image
+                    ProcessingIndicator.IsVisible = true;
+                    btnGuardarCambios.IsEnabled = false;
+                    string PassToSend;
+                    if (ModificaPassword) 
                     {
-                        Source = "ActivityPerfil.png",
-                        VerticalOptions = LayoutOptions.FillAndExpand,
-                        HorizontalOptions = LayoutOptions.FillAndExpand,
-                        Aspect = Aspect.AspectFill,
-                        BackgroundColor = Color.Transparent
-                    }
-                }
-            };
-
-            var cabecera = new StackLayout
-            {
-                Children =
-                {
-                    new FlexLayout
-                    {
-                        Direction = FlexDirection.Row,
-                        JustifyContent = FlexJustify.SpaceAround,
-                        AlignItems = FlexAlignItems.Center,
-                        Wrap = FlexWrap.NoWrap,
-                        Children = { layoutTitulo, layoutImagen }
-                    }
-                }
-            };
-
-            // Nombre
-            var lblNombre = CrearEtiqueta("Nombre: ", 20, "CantarellBold");
-            lblNombre.FontAttributes = FontAttributes.Bold;
-            lblNombre.VerticalOptions = LayoutOptions.CenterAndExpand;
-
-            btnCambiarNombreImage = CrearBotonImagen();
-            btnCambiarNombreImage.Clicked += CambiarNombre;
-
-            btnCambiarNombre = CrearBoton("Cambiar", 15);
-            btnCambiarNombre.IsVisible = false;
-            btnCambiarNombre.Clicked += CambiarNombre;
-
-            txtNombre = CrearCampo(false);
-            txtNombre.VerticalOptions = LayoutOptions.CenterAndExpand;
-            txtNombre.IsEnabled = false;
-            txtNombre.Unfocused += ValidarNombre;
-            txtNombre.Completed += ValidarNombre;
-
-            var layoutNombre = new StackLayout
-            {
-                Orientation = StackOrientation.Vertical,
-                Children =
-                {
-                    new StackLayout
-                    {
-                        Orientation = StackOrientation.Horizontal,
-                        Children = { lblNombre, btnCambiarNombreImage, btnCambiarNombre }
-                    },
-                    txtNombre
-                }
-            };
-
-            // Apellidos
-            var lblApellidos = CrearEtiqueta("Apellidos: ", 20, "CantarellBold");
-            lblApellidos.FontAttributes = FontAttributes.Bold;
-            lblApellidos.VerticalOptions = LayoutOptions.CenterAndExpand;
-
-            btnCambiarApellidosImage = CrearBotonImagen();
-            btnCambiarApellidosImage.Clicked += CambiarApellidos;
-
-            btnCambiarApellidos = CrearBoton("Cambiar Apellidos", 15);
-            btnCambiarApellidos.IsVisible = false;
-            btnCambiarApellidos.Clicked += CambiarApellidos;
-
-            txtApellidos = CrearCampo(false);
-            txtApellidos.VerticalOptions = LayoutOptions.CenterAndExpand;
-            txtApellidos.IsEnabled = false;
-            txtApellidos.Unfocused += ValidarApellidos;
-            txtApellidos.Completed += ValidarApellidos;
-
-            var layoutApellidos = new StackLayout
-            {
-                Orientation = StackOrientation.Vertical,
-                Children =
-                {
-                    new StackLayout
-                    {
-                        Orientation = StackOrientation.Horizontal,
-                        Children = { lblApellidos, btnCambiarApellidosImage, btnCambiarApellidos }
-                    },
-                    txtApellidos
-                }
-            };
-
-            // Correo
-            var lblCorreo = CrearEtiqueta("Correo: ", 20, "CantarellBold");
-            lblCorreo.FontAttributes = FontAttributes.Bold;
-            lblCorreo.VerticalOptions = LayoutOptions.CenterAndExpand;
-
-            txtEmail = CrearCampo(false);
-            txtEmail.VerticalOptions = LayoutOptions.CenterAndExpand;
-            txtEmail.IsEnabled = false;
-
-            var layoutCorreo = new StackLayout
-            {
-                Orientation = StackOrientation.Vertical,
-                Children = { lblCorreo, txtEmail }
-            };
-
-            // Cambiar contraseña
-            btnCambiarPassword = CrearBoton("Cambiar Contraseña", 15);
-            btnCambiarPassword.Clicked += BtnCambiarPasswordCliked;
-
-            var layoutCambiarPassword = new StackLayout
-            {
-                Margin = new Thickness(10),
-                Children = { btnCambiarPassword }
-            };
-
-            // Nueva contraseña
-            var lblNewPassword = CrearEtiqueta("Nueva Contraseña: ", 18, "CantarellNormal");
-            lblNewPassword.HorizontalOptions = LayoutOptions.FillAndExpand;
-
-            txtNewPassword = CrearCampo(true);
-            txtNewPassword.HorizontalOptions = LayoutOptions.FillAndExpand;
-            txtNewPassword.Unfocused += ValidarNewPassword;
-            txtNewPassword.Completed += ValidarNewPassword;
-
-            LayoutNewPass = new StackLayout
-            {
-                Orientation = StackOrientation.Vertical,
-                IsVisible = false,
-                Children = { lblNewPassword, txtNewPassword }
-            };
-
-            // Confirmar nueva contraseña
-            var lblConfirmNewPassword = CrearEtiqueta("Confirmar Nueva Contraseña: ", 18, "CantarellNormal");
-            lblConfirmNewPassword.HorizontalOptions = LayoutOptions.FillAndExpand;
-
-            txtConfirmNewPassword = CrearCampo(true);
-            txtConfirmNewPassword.HorizontalOptions = LayoutOptions.FillAndExpand;
-            txtConfirmNewPassword.Unfocused += ValidarConfirmNewPassword;
-            txtConfirmNewPassword.Completed += ValidarConfirmNewPassword;
-
-            LayoutConfirmNewPass = new StackLayout
-            {
-                Orientation = StackOrientation.Vertical,
-                IsVisible = false,
-                Children = { lblConfirmNewPassword, txtConfirmNewPassword }
-            };
-
-            // Aviso
-            var lblContinuar = CrearEtiqueta("Para Continuar Ingrese Su Contraseña", 18, "CantarellBold");
-            lblContinuar.FontAttributes = FontAttributes.Bold;
-            lblContinuar.HorizontalOptions = LayoutOptions.CenterAndExpand;
-
-            var layoutContinuar = new StackLayout
-            {
-                Orientation = StackOrientation.Horizontal,
-                Children = { lblContinuar }
-            };
-
-            // Contraseña actual
-            var lblPassword = CrearEtiqueta("Contraseña Actual: ", 18, "CantarellNormal");
-            lblPassword.HorizontalOptions = LayoutOptions.FillAndExpand;
-
-            txtPassword = CrearCampo(true);
-            txtPassword.HorizontalOptions = LayoutOptions.FillAndExpand;
-            txtPassword.Unfocused += ValidarPasswordActual;
-            txtPassword.Completed += ValidarPasswordActual;
-
-            var layoutPassword = new StackLayout
-            {
-                Orientation = StackOrientation.Vertical,
-                Children = { lblPassword, txtPassword }
-            };
-
-            // Guardar cambios
-            btnGuardarCambios = CrearBoton("Guardar Cambios", 25);
-            btnGuardarCambios.IsVisible = false;
-            btnGuardarCambios.HeightRequest = 50;
-            btnGuardarCambios.Clicked += GuardarCambios;
-
-            var layoutGuardar = new StackLayout
-            {
-                Margin = new Thickness(0, 20, 0, 20),
-                Children = { btnGuardarCambios }
-            };
-
-            var contenido = new FlexLayout
-            {
-                Direction = FlexDirection.Column,
-                AlignContent = FlexAlignContent.Stretch,
-                Children =
-                {
-                    cabecera,
-                    layoutNombre,
-                    layoutApellidos,
-                    layoutCorreo,
-                    layoutCambiarPassword,
-                    LayoutNewPass,
-                    LayoutConfirmNewPass,
-                    layoutContinuar,
-                    layoutPassword,
-                    layoutGuardar
-                }
-            };
-
-            var marco = new Frame
-            {
-                CornerRadius = 8,
-                Padding = new Thickness(5),
-                Margin = new Thickness(5),
-                Content = contenido
-            };
-            marco.SetBinding(VisualElement.BackgroundColorProperty, "ColorBackgroundWidget");
-
-            var scroll = new ScrollView
-            {
-                VerticalOptions = LayoutOptions.FillAndExpand,
-                VerticalScrollBarVisibility = ScrollBarVisibility.Never,
-                Content = marco
-            };
-            AbsoluteLayout.SetLayoutBounds(scroll, new Rectangle(0, 0, 1, 1));
-            AbsoluteLayout.SetLayoutFlags(scroll, AbsoluteLayoutFlags.All);
-
-            // Indicador de carga
-            var indicador = new ActivityIndicator
-            {
-                IsVisible = true,
-                IsRunning = true
-            };
-            indicador.SetBinding(ActivityIndicator.ColorProperty, "ColorText");
-            AbsoluteLayout.SetLayoutBounds(indicador, new Rectangle(0.5, 0.5, 0.1, 0.1));
-            AbsoluteLayout.SetLayoutFlags(indicador, AbsoluteLayoutFlags.All);
-
-            ProcessingIndicator = new AbsoluteLayout
-            {
-                BackgroundColor = new Color(0, 0, 0, 0.13333334),
-                IsVisible = false,
-                Children = { indicador }
-            };
-            AbsoluteLayout.SetLayoutBounds(ProcessingIndicator, new Rectangle(0.5, 0.5, 1, 1));
-            AbsoluteLayout.SetLayoutFlags(ProcessingIndicator, AbsoluteLayoutFlags.All);
-
-            var principal = new AbsoluteLayout
-            {
-                VerticalOptions = LayoutOptions.FillAndExpand,
-                HorizontalOptions = LayoutOptions.FillAndExpand,
-                Children = { scroll, ProcessingIndicator }
-            };
-
-            Content = new StackLayout
-            {
-                Orientation = StackOrientation.Vertical,
-                Children =
-                {
-                    new StackLayout
-                    {
-                        Margin = new Thickness(10),
-                        Children = { principal }
-                    }
-                }
-            };
-        }
-
-        private static string Recurso(string clave)
-        {
-            return (string)Application.Current.Resources[clave];
-        }
-
-        private static Label CrearEtiqueta(string texto, double tamano, string fuente)
-        {
-            var etiqueta = new Label
-            {
-                Text = texto,
-                FontSize = tamano,
-                FontFamily = Recurso(fuente)
-            };
-            etiqueta.SetBinding(Label.TextColorProperty, "ColorText");
-            return etiqueta;
-        }
-
-        private static Entry CrearCampo(bool esPassword)
-        {
-            var campo = new Entry
-            {
-                IsPassword = esPassword,
-                FontSize = 18,
-                FontFamily = Recurso("CantarellNormal")
-            };
-            campo.SetBinding(Entry.TextColorProperty, "ColorText");
-            return campo;
-        }
-
-        private static Button CrearBoton(string texto, double tamano)
-        {
-            var boton = new Button
-            {
-                Text = texto,
-                CornerRadius = 8,
-                FontAttributes = FontAttributes.Bold,
-                FontSize = tamano,
-                FontFamily = Recurso("CantarellBold")
-            };
-            boton.SetBinding(Button.TextColorProperty, "ColorTextButton");
-            boton.SetBinding(VisualElement.BackgroundColorProperty, "ColorBackgroundButton");
-            boton.SetBinding(Button.BorderColorProperty, "ColorBackgroundButton");
-            return boton;
-        }
-
-        private static ImageButton CrearBotonImagen()
-        {
-            return new ImageButton
-            {
-                Source = "lapizNoFilled",
-                HeightRequest = 50,
-                WidthRequest = 50,
-                BorderColor = Color.Transparent,
-                BackgroundColor = Color.Transparent
-            };
-        }
-
-        private async void LoadData()
-        {
-            try
-            {
-                ProcessingIndicator.IsVisible = true;
-                LlenarCampos();
-
-            }
-            catch (Exception ex)
-            {
-                Debug.WriteLine("Error al cargar los datos" + ex);
-                await DisplayAlert("Error ", "Error al cargar los datos" + ex, "Ok");
-            }
-            finally
-            {
-
-                ProcessingIndicator.IsVisible = false;
-            }
-        }
-        public void LlenarCampos()
-        {
-            txtNombre.Text = user.Name;
-            txtApellidos.Text = user.LastName;
-            txtEmail.Text = user.Email;
-            txtPassword.Text="";
-
-
-        }
-
-        /// <summary>
-        /// Metodo encargado de preparar los componentes para poder modificar y reescribir su nombre de usuario.
-        /// </summary>
-        /// <param name="sender"></param>
-        /// <param name="e"></param>
-        private void CambiarNombre(object sender, EventArgs e)
-        {
-            var AbrirCerrarCambiarNombre = btnCambiarNombre.IsVisible;
-            
-            AbrirCerrarModificarInformacion(AbrirCerrarCambiarNombre, "lapizNoFilled","Cambiar");
-            
-            txtNombre.IsEnabled = !AbrirCerrarCambiarNombre;
-            
-            AbrirCerrarCampo(txtPassword, btnGuardarCambios, !AbrirCerrarCambiarNombre);
-          
-        }
-        /// <summary>
-        /// Metodo encargado de preparar los componentes para poder modificar y reescribir su apellido.
-        /// </summary>
-        /// <param name="sender"></param>
-        /// <param name="e"></param>
-        private void CambiarApellidos(object sender, EventArgs e)
-        {
-            var AbrirCerrarCambiarApellidos = btnCambiarApellidos.IsVisible;
-
-            AbrirCerrarModificarInformacion(AbrirCerrarCambiarApellidos, "lapizNoFilled", "Cambiar Apellidos");
-
-            txtApellidos.IsEnabled = !AbrirCerrarCambiarApellidos;
-
-            AbrirCerrarCampo(txtPassword, btnGuardarCambios, !AbrirCerrarCambiarApellidos);
-        }
-         
-        /// <summary>
-        /// Metodo encargado de preparar los componentes para poder modificar y reescribir su Password.
-        /// </summary>
-        /// <param name="sender"></param>
-        /// <param name="e"></param>
-        void BtnCambiarPasswordCliked(System.Object sender, System.EventArgs e)
-        {
-            var BoolCambiarPassword = btnCambiarPassword.IsVisible;
-            
-            AbrirCerrarModificarInformacion(BoolCambiarPassword,null,"Cambiar Contraseña");
-            
-            btnCambiarPassword.BackgroundColor = BoolCambiarPassword ? Color.FromHex("#FF444F"): Color.FromHex("#FF876C");
-            
-            AbrirCerrarCampo(LayoutNewPass, btnGuardarCambios, !BoolCambiarPassword);
-            
-            AbrirCerrarCampo(LayoutConfirmNewPass, btnGuardarCambios, !BoolCambiarPassword);
-            
-            AbrirCerrarCampo(LayoutConfirmNewPass, btnGuardarCambios, !BoolCambiarPassword);
-           
-        }
-         
-
-        /// <summary>
-        /// Metodo encargado de preparar los componentes para poder modificar y reescribir su Informacion.
-        /// </summary>
-        /// <param name="abrircerrar"></param>
-        /// <param name="imagen"></param>
-        /// <param name="TextButton"></param>
-        private void AbrirCerrarModificarInformacion(Boolean abrircerrar,String imagen, String TextButton ) 
-        {
-            btnCambiarNombre.Text = abrircerrar ? "Cancelar" : TextButton;
-            btnCambiarNombre.BackgroundColor = abrircerrar ? Color.FromHex("#FF444F"):Color.FromHex("#FF876C");
-            btnCambiarNombre.IsVisible = !abrircerrar;
-            btnCambiarNombreImage.Source = abrircerrar ?"cancelar.png" : imagen;
-        }
-         
-
-
-        /// <summary>
-        /// Metodo encargado de habilitar la visibilidad para modificar informacion
-        /// </summary>
-        /// <param name="view"></param>
-        /// <param name="secondView"></param>
-        /// <param name="abrircerrar"></param>
-        private void AbrirCerrarCampo(VisualElement view,VisualElement secondView, Boolean abrircerrar) 
-        {
-            view.IsVisible = abrircerrar;
-            secondView.IsVisible = abrircerrar;
-        }
-
-
-        /// <summary>
-        /// Metodo encargado de guardar los nuevos cambios y efectuar las validaciones precias.
-        /// </summary>
-        /// <param name="sender"></param>
-        /// <param name="e"></param>
-        private async void GuardarCambios(object sender, EventArgs e)
-        {
-            try
-            {
-                ProcessingIndicator.IsVisible = true;
-
-                if (!LayoutNewPass.IsVisible) isNewPasswordCorrect = true;
-
-                if (isNameCorrect && isLastNameCorrect && isPasswordCorrect && (!LayoutConfirmNewPass.IsVisible || isConfirmNewPasswordCorrect) && isNewPasswordCorrect)
-                {
-                    
-                    user.Name = txtNombre.Text;
-                    user.LastName = txtApellidos.Text;
-                    user.Password = LayoutNewPass.IsVisible? txtNewPassword.Text:user.Password;
-
-
-                    var respuesta = await MyWebService.UpdateUserAsync(user);
-
-                    if (respuesta == System.Net.HttpStatusCode.OK)  
-                    {
-                      await DisplayAlert("Usuario Modificado", "Modificado exitosamente", "Ok" );
+                        PassToSend = txtNewPassword.Text;
                     }
                     else
                     {
-                        await DisplayAlert("Error al modificar", "Vuelve a intentarlo mas tarde", "Ok");
+                        PassToSend = txtPassword.Text;
                     }
-
+                    var content = new StringContent(JsonConvert.SerializeObject(new
+                    {
+                        _idUser = "12345",
+                        userEditForm = new
+                        {
+                            Nombre = txtNombre.Text,
+                            Apellido = txtApellidos.Text,
+                            Correo = txtEmail.Text,
+                            Password = PassToSend
+                        }
+                    }));
+                    APIConnection Connection = new APIConnection("https://api.example/" + EndPointUpdateUser);
+                    await Connection.GetData(content);
+                    if (!Connection.Error)
+                    {
+                        try
+                        {
+                            ResponseHandler ProvResponse = JsonConvert.DeserializeObject<ResponseHandler>(Connection.Response);
+                            if (string.IsNullOrEmpty(ProvResponse.Error))
+                            {
+                                List<CommonResponse> ProvList = ProvResponse.ParseJSONToCommonResponse(ProvResponse.ResponseBody, this);
+                                if (ProvList.Count > 0)
+                                {
+                                    ProcessingIndicator.IsVisible = false;
+                                    btnGuardarCambios.IsEnabled = true;
+                                    await DisplayAlert("Información", ProvList[0].Mensaje, "Aceptar");
+                                    DataSaved = true;
+                                    await Navigation.PopAsync();
+                                }
+                                else
+                                {
+                                    ProcessingIndicator.IsVisible = false;
+                                    btnGuardarCambios.IsEnabled = true;
+                                    await DisplayAlert("Error", "Ha ocurrido un error inesperado, intentelo de nuevo.", "Aceptar");
+                                }
+                            }
+                            else
+                            {
+                                ProcessingIndicator.IsVisible = false;
+                                btnGuardarCambios.IsEnabled = true;
+                                await DisplayAlert("Error", "Ocurrió un problema al actualizar los datos " + ProvResponse.Error, "Aceptar");
+                            }
+                        }
+                        catch (Exception Ex)
+                        {
+                            ProcessingIndicator.IsVisible = false;
+                            btnGuardarCambios.IsEnabled = true;
+                            await DisplayAlert("Error", "Ocurrió un problema al actualizar los datos, intentelo nuevamente... "+Ex.Message, "Aceptar");
+                        }
+                    }
+                    else
+                    {
+                        ProcessingIndicator.IsVisible = false;
+                        btnGuardarCambios.IsEnabled = true;
+                        await DisplayAlert("Error", "Ha ocurrido un problema: " + Connection.ErrorMessage, "Aceptar");
+                    }
+                }
+            }
+        }
+        void CambiarNombre(object Sender, EventArgs Args)
+        {
+            if (txtNombre.IsEnabled)
+            {
+                txtNombre.Unfocus();
+                txtNombre.Text = App.Usuario.Nombre;
+                txtNombre.IsEnabled = false;
+                btnCambiarNombreImage.IsVisible = true;
+                btnCambiarNombre.IsVisible = false;
+                btnCambiarNombre.Text = "Cambiar Nombre";
+                ModificaNombre = false;
+                if (ModificaPassword || ModificaNombre || ModificaApellidos)
+                {
+                    btnGuardarCambios.IsVisible = true;
                 }
                 else
                 {
-                    await DisplayAlert("Error al Guardar", "Completa toda la informacion correctamente", "ok");
+                    btnGuardarCambios.IsVisible = false;
                 }
             }
-            catch (Exception ex)
-            {
-                Debug.WriteLine("Error al cargar los datos" + ex);
-                await DisplayAlert("Error ", "Error al cargar los datos" + ex, "Ok");
-            }
-            finally
-            {
-                ProcessingIndicator.IsVisible = false;
-            }
-        }
-         
-
-        //Metodos Validaciones Campos
-
-        /// <summary>
-        /// Metodo encargado de validar el campo Nombre
-        /// </summary>
-        private void ValidarNombre(object sender, EventArgs e)
-        {
-
-            if (string.IsNullOrEmpty(txtNombre.Text))
-            {
-                txtNombre.BackgroundColor = Color.FromHex("#ffdede");
-                isNameCorrect = false;
-
-            }
             else
             {
-                txtNombre.BackgroundColor = Color.FromHex("#deffde");
-                isNameCorrect = true;
-            }
-
-        }
-
-        /// <summary>
-        /// Metodo encargado de validar el campo Apellido
-        /// </summary>
-        private void ValidarApellidos(object sender, EventArgs e)
-        {
-            if (string.IsNullOrEmpty(txtApellidos.Text))
-            {
-                txtApellidos.BackgroundColor = Color.FromHex("#ffdede");
-                isLastNameCorrect = false;
-
-            }
-            else
-            {
-                txtApellidos.BackgroundColor = Color.FromHex("#deffde");
-                isLastNameCorrect = true;
+                txtNombre.IsEnabled = true;
+                txtNombre.Focus();
+                btnCambiarNombre.Text = "Cancelar";
+                btnCambiarNombre.IsVisible = true;
+                btnCambiarNombreImage.IsVisible = false;
+                ModificaNombre = true;
+                btnGuardarCambios.IsVisible = true;
             }
         }
-
-
-        /// <summary>
-        /// Metodo encargado de validar el campo Password actual
-        /// </summary>
-        private void ValidarPasswordActual(object sender, EventArgs e)
+        void CambiarApellidos(object Sender, EventArgs Args)
         {
-            if (txtPassword.Text != null)
+            if (txtApellidos.IsEnabled)
             {
-
-                if (Cryptography.Encriptador.EncriptarSHA1(txtPassword.Text) == user.Password)
+                txtApellidos.Unfocus();
+                txtApellidos.Text = App.Usuario.Apellido;
+                txtApellidos.IsEnabled = false;
+                btnCambiarApellidos.Text = "Cambiar Nombre";
+                btnCambiarApellidos.IsVisible = false;
+                btnCambiarApellidosImage.IsVisible = true;
+                ModificaApellidos = false;
+                if (ModificaPassword || ModificaNombre || ModificaApellidos)
                 {
-                    isPasswordCorrect = true;
-                    txtPassword.BackgroundColor = Color.FromHex("#deffde");
+                    btnGuardarCambios.IsVisible = true;
                 }
                 else
                 {
-                    txtPassword.BackgroundColor = Color.FromHex("#ffdede");
-                    isPasswordCorrect = false;
+                    btnGuardarCambios.IsVisible = false;
                 }
             }
             else
             {
-                txtPassword.BackgroundColor = Color.FromHex("#ffdede");
-                isPasswordCorrect = false;
+                txtApellidos.IsEnabled = true;
+                txtApellidos.Focus();
+                btnCambiarApellidos.Text = "Cancelar";
+                btnCambiarApellidos.IsVisible = true;
+                btnCambiarApellidosImage.IsVisible = false;
+                ModificaApellidos = true;
+                btnGuardarCambios.IsVisible = true;
             }
         }
-
-        /// <summary>
-        /// Metodo encargado de hacer la validacion del campo nuveva contraseña
-        /// </summary>
-        private void ValidarNewPassword(object sender, EventArgs e)
+        void BtnCambiarPasswordCliked(object Sender, EventArgs Args)
         {
-            if (txtNewPassword.Text != null)
+            if (LayoutNewPass.IsVisible && LayoutConfirmNewPass.IsVisible)
             {
-                
-                    if (LayoutNewPass.IsVisible && Cryptography.Encriptador.EncriptarSHA1(txtNewPassword.Text) != user.Password)
-                    {
-                        isNewPasswordCorrect = true;
-                        txtNewPassword.BackgroundColor = Color.FromHex("#deffde");   
-                    }
-                    else
-                    {
-                        txtNewPassword.BackgroundColor = Color.FromHex("#ffdede");
-                        isNewPasswordCorrect = false;
-                    }
-                
+                txtNewPassword.Text = string.Empty;
+                txtNewPassword.IsEnabled = false;
+                txtConfirmNewPassword.Text = string.Empty;
+                txtConfirmNewPassword.IsEnabled = false;
+                LayoutNewPass.IsVisible = false;
+                LayoutConfirmNewPass.IsVisible = false;
+                btnCambiarPassword.Text = "Cambiar Contraseña";
+                ModificaPassword = false;
+                if (ModificaPassword || ModificaNombre || ModificaApellidos)
+                {
+                    btnGuardarCambios.IsVisible = true;
+                }
+                else
+                {
+                    btnGuardarCambios.IsVisible = false;
+                }
             }
             else
             {
-                if (LayoutNewPass.IsVisible)
-                {
-                    txtNewPassword.BackgroundColor = Color.FromHex("#ffdede");
-                    isNewPasswordCorrect = false;
-                }
-
+                txtNewPassword.IsEnabled = true;
+                txtConfirmNewPassword.IsEnabled = true;
+                LayoutNewPass.IsVisible = true;
+                LayoutConfirmNewPass.IsVisible = true;
+                btnCambiarPassword.Text = "Cancelar Cambiar Contraseña";
+                ModificaPassword = true;
+                btnGuardarCambios.IsVisible = true;
             }
         }
-
-
-        /// <summary>
-        /// Metodo encargado de hacer la validacion del campo  para confirmar la nueva contraseña
-        /// </summary>
-        private void ValidarConfirmNewPassword(object sender, EventArgs e)
+        void ValidarNombre(object Sender, EventArgs Args)
         {
-                if (txtConfirmNewPassword.Text != null)
+            if (string.IsNullOrEmpty(txtNombre.Text) || string.IsNullOrWhiteSpace(txtNombre.Text))
+            {
+                DisplayAlert("Error", "Ingrese El Nombre", "Aceptar");
+                txtNombre.Focus();
+            }
+        }
+        void ValidarApellidos(object Sender, EventArgs Args)
+        {
+            if (string.IsNullOrEmpty(txtApellidos.Text) || string.IsNullOrWhiteSpace(txtApellidos.Text))
+            {
+                DisplayAlert("Error", "Ingrese Apellidos", "Aceptar");
+                txtApellidos.Focus();
+            }
+        }
+        void ValidarNewPassword(object Sender,EventArgs Args)
+        {
+            if (txtNewPassword.IsEnabled)
+            {
+                if (string.IsNullOrEmpty(txtNewPassword.Text) || string.IsNullOrWhiteSpace(txtNewPassword.Text))
                 {
-                    if (LayoutConfirmNewPass.IsVisible && (Cryptography.Encriptador.EncriptarSHA1(txtConfirmNewPassword.Text) == Cryptography.Encriptador.EncriptarSHA1(txtNewPassword.Text)))
+                    DisplayAlert("Error", "Para cambiar su Contraseña indique una nueva", "Aceptar");
+                }
+            }
+        }
+        void ValidarConfirmNewPassword(object Sender, EventArgs Args)
+        {
+            if (txtNewPassword.IsEnabled&&txtConfirmNewPassword.IsEnabled) 
+            {
+                if (!string.IsNullOrEmpty(txtConfirmNewPassword.Text))
+                {
+                    if (!string.IsNullOrEmpty(txtNewPassword.Text) || !string.IsNullOrWhiteSpace(txtNewPassword.Text))
                     {
-                        isConfirmNewPasswordCorrect = true;
-                        txtConfirmNewPassword.BackgroundColor = Color.FromHex("#deffde");
+                        if (!txtNewPassword.Text.Equals(txtConfirmNewPassword.Text))
+                        {
+                            DisplayAlert("Error", "Las nuevas contraseñas no coinciden", "Aceptar");
+                        }
                     }
                     else
                     {
-                        txtConfirmNewPassword.BackgroundColor = Color.FromHex("#ffdede");
-                        isConfirmNewPasswordCorrect = false;
+                        DisplayAlert("Error", "Ingrese una nueva Contraseña", "Aceptar");
+                        txtConfirmNewPassword.Text = string.Empty;
+                        txtNewPassword.Focus();
+                    }
+                }
+            }
+        }
+        void ValidarPasswordActual(object Sender,EventArgs Args)
+        {
+            if (!string.IsNullOrEmpty(txtPassword.Text) && !string.IsNullOrWhiteSpace(txtPassword.Text))
+            {
+                CheckPass();
+            }
+        }
+        bool CheckPass()
+        {
+            if (!string.IsNullOrEmpty(txtPassword.Text) && !string.IsNullOrWhiteSpace(txtPassword.Text))
+            {
+                if (!string.IsNullOrEmpty(App.Usuario.Password))
+                {
+                    if (string.Equals(txtPassword.Text, App.Usuario.Password))
+                    {
+                        return true;
+                    }
+                    else
+                    {
+                        DisplayAlert("Error", "Su contraseña es incorrecta, escriba su contraseña para guardar los cambios", "Aceptar");
                     }
                 }
                 else
                 {
-                    if (LayoutConfirmNewPass.IsVisible)
-                    {
-                        txtConfirmNewPassword.BackgroundColor = Color.FromHex("#ffdede");
-                        isConfirmNewPasswordCorrect = false;
-                    }
-
+                    DisplayAlert("Ops", "De momento no se puede actualizar su información, por favor reinicie la aplicación, si el problema continúa, favor de reportarlo.", "Aceptar");
                 }
+            }
+            else
+            {
+                DisplayAlert("Error", "Ingrese su contraseña para guardar los cambios", "Aceptar");
+            }
+            return false;
         }
-
-
+        bool ValidarFields()
+        {
+            if (ModificaNombre)
+            {
+                if (string.IsNullOrEmpty(txtNombre.Text) || string.IsNullOrWhiteSpace(txtNombre.Text))
+                {
+                    DisplayAlert("Error", "Para cambiar el Nombre, ingrese un Nombre", "Aceptar");
+                    return false;
+                }
+            }
+            if (ModificaApellidos)
+            {
+                if (string.IsNullOrEmpty(txtApellidos.Text) || string.IsNullOrWhiteSpace(txtApellidos.Text))
+                {
+                    DisplayAlert("Error", "Para cambiar los Apellidos ingrese uno válido", "Aceptar");
+                    txtApellidos.Focus();
+                    return false;
+                }
+            }
+            if (ModificaPassword)
+            {
+                if (string.IsNullOrEmpty(txtNewPassword.Text) || string.IsNullOrWhiteSpace(txtNewPassword.Text))
+                {
+                    DisplayAlert("Error", "Para cambiar su Contraseña indique una nueva", "Aceptar");
+                    txtNewPassword.Focus();
+                    return false;
+                }
+                if (string.IsNullOrEmpty(txtConfirmNewPassword.Text) || string.IsNullOrWhiteSpace(txtConfirmNewPassword.Text))
+                {
+                    DisplayAlert("Error", "Confirme su nueva Contraseña", "Aceptar");
+                    txtConfirmNewPassword.Focus();
+                    return false;
+                }
+                if (!string.Equals(txtNewPassword.Text, txtConfirmNewPassword.Text))
+                {
+                    DisplayAlert("Error", "La nueva contraseña no coincide con su confirmación", "Aceptar");
+                    txtConfirmNewPassword.Focus();
+                    return false;
+                }
+            }
+            return true;
+        }
     }
 }
