@@ -93,7 +93,7 @@ namespace CalmeTro {
                         }
                     };
                     APIConnection Connection =
-                        new APIConnection("https://servicio.example/" + EndPointSetUser);
+                        new APIConnection(App.URL + EndPointSetUser);
                     await Connection.GetData(new StringContent(JsonConvert.SerializeObject(data)));
                     if (!Connection.Error) {
                         JSONResponse =
@@ -174,7 +174,7 @@ namespace CalmeTro {
                     Header = "12345"
                 };
                 APIConnection Connection =
-                    new APIConnection("https://servicio.example/" + EndPointGetEstados);
+                    new APIConnection(App.URL + EndPointGetEstados);
                 await Connection.GetData(new StringContent(JsonConvert.SerializeObject(data)));
                 ResponseHandler ResponseProcessor;
                 if (!Connection.Error) {
@@ -212,7 +212,7 @@ namespace CalmeTro {
                         }
                     };
                     APIConnection Connection =
-                        new APIConnection("https://servicio.example/" + EndPointGetMunicipios);
+                        new APIConnection(App.URL + EndPointGetMunicipios);
                     await Connection.GetData(new StringContent(JsonConvert.SerializeObject(data)));
                     ResponseHandler ResponseProcessor;
                     if (!Connection.Error) {

@@ -54,7 +54,7 @@ namespace CalmeTro.BackPages
                     application_id = "12345"
                 };
                 StringContent parametros = new StringContent(JsonConvert.SerializeObject(solicitud));
-                APIConnection Connection = new APIConnection("https://api.example/" + EndPointGetEstados);
+                APIConnection Connection = new APIConnection(App.URL + EndPointGetEstados);
                 await Connection.GetData(parametros);
                 ResponseHandler resp;
 
@@ -117,7 +117,7 @@ namespace CalmeTro.BackPages
                         }
                     };
                     StringContent parametros = new StringContent(JsonConvert.SerializeObject(solicitud));
-                    APIConnection Connection = new APIConnection("https://api.example/" + EndPointGetMunicipios);
+                    APIConnection Connection = new APIConnection(App.URL + EndPointGetMunicipios);
                     await Connection.GetData(parametros);
                     ResponseHandler resp;
 
@@ -186,7 +186,7 @@ namespace CalmeTro.BackPages
                     };
 
                     StringContent parametros = new StringContent(JsonConvert.SerializeObject(solicitud));
-                    APIConnection Connection = new APIConnection("https://api.example/" + EndPointComprarMonedero);
+                    APIConnection Connection = new APIConnection(App.URL + EndPointComprarMonedero);
                     await Connection.GetData(parametros);
                     if (!Connection.Error)
                     {
@@ -292,7 +292,7 @@ namespace CalmeTro.BackPages
             };
 
             StringContent parametros = new StringContent(JsonConvert.SerializeObject(solicitud));
-            APIConnection Connection = new APIConnection("https://api.example/" + getConfigMunicipio);
+            APIConnection Connection = new APIConnection(App.URL + getConfigMunicipio);
             await Connection.GetData(parametros);
             if (!Connection.Error)
             {

@@ -1,9 +1,6 @@
 using Newtonsoft.Json;
 using CalmeTro.Connections;
-using CalmeTro.DBContext;
-using CalmeTro.DBContext.Models;
 using CalmeTro.ResponseHandlers;
-using CalmeTro.ResponseHandlersYUsActNumEmp;
 using System;
 using System.Net.Http;
 using Xamarin.Forms;
@@ -32,7 +29,7 @@ namespace CalmeTro.BackPages
 
             HttpContent DatosJSON = new StringContent(JsonConvert.SerializeObject(DatosParaEliminar));
 
-            APIConnection Connection = new APIConnection("https://api.example/" + EndPointDeleteAccount);
+            APIConnection Connection = new APIConnection(App.URL + EndPointDeleteAccount);
             await Connection.GetData(DatosJSON);
 
             if (!Connection.Error)

@@ -71,7 +71,7 @@ namespace CalmeTro.BackPages {
         private async void GuardarDatosVehiculo() {
             var Data = new { token = "12345", data = new { Id_Usuario = App.Usuario.Id_usuariof, CorreoUsuario = App.Usuario.Correo, Matricula = txtMatricula.Text, Alias = "", Marca = "", Submarca = "" }};
             StringContent jsonContent = new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(Data));
-            CalmeTro.Connections.APIConnection Connection = new CalmeTro.Connections.APIConnection("https://estacionamientos.example/" + SetVehiculoEndPoint);
+            CalmeTro.Connections.APIConnection Connection = new CalmeTro.Connections.APIConnection(App.URL + SetVehiculoEndPoint);
             await Connection.GetData(jsonContent);
             if (!Connection.Error) {
                 try {
@@ -109,7 +109,7 @@ namespace CalmeTro.BackPages {
             }
             var Data = new { token = "12345", data = new { Id_Usuario = App.Usuario.Id_usuariof, municipio = Municipio } };
             StringContent jsonContent = new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(Data));
-            CalmeTro.Connections.APIConnection Connection = new CalmeTro.Connections.APIConnection("https://estacionamientos.example/" + GetInfoBonoEndPoint);
+            CalmeTro.Connections.APIConnection Connection = new CalmeTro.Connections.APIConnection(App.URL + GetInfoBonoEndPoint);
             await Connection.GetData(jsonContent);
             if(!Connection.Error) {
                 try {
@@ -205,7 +205,7 @@ namespace CalmeTro.BackPages {
             }
             var Data = new { token = "12345", data = new { Id_Usuario = App.Usuario.Id_usuariof, municipio = Municipio, Id_Bono = Bono.IdBono, Matricula = Matricula } };
             StringContent jsonContent = new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(Data));
-            CalmeTro.Connections.APIConnection Connection = new CalmeTro.Connections.APIConnection("https://estacionamientos.example/" + SetMatriculaEndPoint);
+            CalmeTro.Connections.APIConnection Connection = new CalmeTro.Connections.APIConnection(App.URL + SetMatriculaEndPoint);
             await Connection.GetData(jsonContent);
             if (!Connection.Error) {
                 try {

@@ -4,6 +4,7 @@ namespace CalmeTro.BackPages {
     public partial class Estacionarse : global::Xamarin.Forms.ContentPage {
         
         private static readonly global::Xamarin.Forms.Color ColorTitulo = global::Xamarin.Forms.Color.FromRgb(41, 67, 143);
+        private global::System.Diagnostics.Stopwatch stopWatch = new global::System.Diagnostics.Stopwatch();
         
         private static global::Xamarin.Forms.ViewCell CrearCeldaEstacionamiento() {
             var contenedor = new global::Xamarin.Forms.StackLayout {

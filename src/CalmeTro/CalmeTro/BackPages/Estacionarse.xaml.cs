@@ -41,8 +41,8 @@ namespace CalmeTro.BackPages
         private const int defaultTimespan = 1;
 		ProgressUtils progressUtils = new ProgressUtils();
 
-		List<string> ListaEstados, ListaMunicipios, ListaVehiculos, ListaFormasPago;
-		ObservableCollection<string> ListaHorasEstacionamiento;
+		List<string> ListaEstados, ListaMunicipios, ListaVehiculos;
+		ObservableCollection<string> ListaHorasEstacionamiento, ListaFormasPago;
 
         public ObservableCollection<Parking> ListaEstacionamientos;
         public BonoUsuario Bono;
@@ -80,15 +80,16 @@ namespace CalmeTro.BackPages
                 ListaEstados = new List<string>();
                 ListaMunicipios = new List<string>();
                 ListaVehiculos = new List<string>();
-                ListaFormasPago = new List<string>();
+                ListaFormasPago = new ObservableCollection<string>();
 
                 ListaFormasPago.Add("Tiempo De Monedero");
                 ListaFormasPago.Add("Tarjeta De Crédito/Débito");
 
-                cmbFormaPago.SetBinding(Picker.ItemsSourceProperty, nameof(ListaFormasPago));
+                cmbFormaPago.ItemsSource = ListaFormasPago;
 
                 ListaEstacionamientos = new ObservableCollection<Parking>();
                 EstacionamientosList.ItemsSource = ListaEstacionamientos;
+                EstacionamientosList.ItemTemplate = new DataTemplate(CrearCeldaEstacionamiento);
 
                 ListaHorasEstacionamiento = new ObservableCollection<string>();
                 BindingContext = new AppColors();
@@ -254,7 +255,7 @@ namespace CalmeTro.BackPages
 
             StringContent stringContent = new StringContent(JsonConvert.SerializeObject(new { token = "12345", DataSet = new { Id_usuariof = App.Usuario.Id_usuariof, IdMunicipio = municipio, Parameter = 4 } }));
 
-			Connection = new APIConnection("https://service.example/" + CheckParkingEndPoint);
+			Connection = new APIConnection(App.URL + CheckParkingEndPoint);
 			await Connection.GetData(stringContent);
 
 			if (!Connection.Error)
@@ -458,6 +459,8 @@ namespace CalmeTro.BackPages
 
 			if (TimeRemmain.TotalMinutes <= 40)
 			{
+				if (!NotifiedLowTime && timerService != null)
+					timerService.RunTimer(1, 0, "Tiempo de estacionamiento", "Le quedan " + (int)TimeRemmain.TotalMinutes + " minutos de estacionamiento");
 				NotifiedLowTime = true;
 			}
 			

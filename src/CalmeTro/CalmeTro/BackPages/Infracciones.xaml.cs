@@ -6,7 +6,6 @@ using System.Collections.ObjectModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using CalmeTro.Connections;
-using CalmeTro.Responses;
 using CalmeTro.Requests;
 using System.Net.Http;
 using CalmeTro.TypesClasses;
@@ -93,7 +92,7 @@ namespace CalmeTro.BackPages
 
 
 
-            Connection = new APIConnection("https://servicios.example/" + GetInfraccionesEndPoint);
+            Connection = new APIConnection(App.URL + GetInfraccionesEndPoint);
             await Connection.GetData(JSONdata);
 
             if (!Connection.Error)
@@ -165,7 +164,7 @@ namespace CalmeTro.BackPages
                 "12345"
                 )
                 ));
-                APIConnection Connection = new APIConnection("https://servicios.example/" + EndPointGetEstados);
+                APIConnection Connection = new APIConnection(App.URL + EndPointGetEstados);
 
                 await Connection.GetData(JSONRequest);
 
@@ -224,7 +223,7 @@ namespace CalmeTro.BackPages
                    , new GetMunicipiosRequest<string>(estado)
                    )
                    ));
-                    APIConnection Connection = new APIConnection("https://servicios.example/" + EndPointGetMunicipios);
+                    APIConnection Connection = new APIConnection(App.URL + EndPointGetMunicipios);
                     await Connection.GetData(JSONRequest);
                     ResponseHandler JSONResponse;
 
@@ -324,7 +323,7 @@ namespace CalmeTro.BackPages
         private async void InfraccionesListView_ItemTapped(object sender, ItemTappedEventArgs e)
         {
             Infraccion Infraccion = e.Item as Infraccion;
-            await Navigation.PushAsync(new InfraccionesDetail(Infraccion));
+            await Navigation.PushAsync(new InfraccionesDetail(Infraccion.Fecha, Infraccion.Folio, Infraccion.Marca, Infraccion.MatriculaVehiculo, Infraccion.Modelo, Infraccion.Color, Infraccion.Descripcion, Infraccion.Monto, Infraccion.Municipio, Infraccion.MunicipioId, Infraccion.Tipo, Infraccion.MontoMunicipal, Infraccion.Pagada, Infraccion.Id));
             InfraccionesListView.SelectedItem = null;
         }
 

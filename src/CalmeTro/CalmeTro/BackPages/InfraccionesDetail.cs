@@ -5,10 +5,7 @@ using Newtonsoft.Json;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using CalmeTro.FrontEndEntities;
-
 using Rg.Plugins.Popup.Pages;
-using Rg.Plugins.Popup.Extensions;
 using System.Runtime.CompilerServices;
 
 namespace CalmeTro.BackPages
@@ -16,6 +13,22 @@ namespace CalmeTro.BackPages
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class InfraccionesDetail : ContentPage
     {
+        private Label lblMatricula;
+        private Label lblMarca;
+        private Label lblModelo;
+        private Label lblColor;
+        private Label lblFolio;
+        private Label lblMunicipio;
+        private Label lblFechaInfraccion;
+        private Label lblHoraInfracción;
+        private Label lblDescripcionInfraccion;
+        private Label lblPagadaInfraccion;
+        private Image imgInfraccion;
+        private Grid gridImagen;
+        private Button btnPagarInfraccion;
+        private StackLayout PanelInfracion;
+        private AbsoluteLayout ProcessingIndicator;
+
         public InfraccionesDetail()
         {
             InitializeComponent();
@@ -141,7 +154,7 @@ namespace CalmeTro.BackPages
             btnPagarInfraccion.SetBinding(Button.TextColorProperty, "ColorTextButton");
             btnPagarInfraccion.SetBinding(VisualElement.BackgroundColorProperty, "ColorBackgroundButton");
             btnPagarInfraccion.SetBinding(Button.BorderColorProperty, "ColorBackgroundButton");
-            btnPagarInfraccion.Clicked += btnPagarInfraccion_Clicked;
+            btnPagarInfraccion.Clicked += InfPago_Clicked;
 
             var datosInfraccion = new StackLayout
             {

@@ -12,6 +12,8 @@ namespace CalmeTro.BackPages
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class InfraccionesDetail : ContentPage
     {
+        private int IdInfraccion;
+
         /// <summary>
         /// Muestra el detalle de la infracción que se selecciona
         /// </summary>
@@ -27,6 +29,7 @@ namespace CalmeTro.BackPages
         {
             InitializeComponent();
             BindingContext = new AppColors();
+            IdInfraccion = Id;
 
             Site_navigation.ApiClient conector = new Site_navigation.ApiClient(App.Token, Connection.ServerIp, Connection.Port);
 
@@ -102,7 +105,7 @@ namespace CalmeTro.BackPages
                 System.Threading.Tasks.Task.Run(async () => {
                     Device.BeginInvokeOnMainThread(async () =>
                     {
-                        var popup = new PagoTarjetaPopUp(String.Format("https://api-sandbox.pagos.example/Pasarela/Pagar?Id={0}&Tipo={1}&Origen={2}&UsuarioId={3}", 401448, 2, 0, 27), this);
+                        var popup = new PagoTarjetaPopUp(String.Format(App.URL + "Pasarela/Pagar?Id={0}&Tipo={1}&Origen={2}&UsuarioId={3}", IdInfraccion, 2, 0, App.Usuario.Id_usuariof), this);
 
                         await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(popup);
                     });

@@ -44,7 +44,7 @@ namespace CalmeTro.BackPages
                 {
                     ((Estacionarse)Invoker).UpdateAfterCardPayment();
                 }
-                else
+                else if (Invoker is ComprarMonedero)
                 {
                     ((ComprarMonedero)Invoker).UpdateAfterCardPayment();
                 }

@@ -54,7 +54,7 @@ namespace CalmeTro.BackPages
                             Password = PassToSend
                         }
                     }));
-                    APIConnection Connection = new APIConnection("https://api.example/" + EndPointUpdateUser);
+                    APIConnection Connection = new APIConnection(App.URL + EndPointUpdateUser);
                     await Connection.GetData(content);
                     if (!Connection.Error)
                     {

@@ -83,7 +83,7 @@ public partial class VehiculoDetail : ContentPage
 					color = txtColor.Text,
 				}
 		}));
-		APIConnection Connection = new APIConnection("https://api-host.example/" + UpdateVehiculoEndPoint);
+		APIConnection Connection = new APIConnection(App.URL + UpdateVehiculoEndPoint);
 		await Connection.GetData(DatosUpdateVehiculo);
 		if (!Connection.Error)
 		{
@@ -136,7 +136,7 @@ public partial class VehiculoDetail : ContentPage
 					vehiculoId = vehiculo.Id_vehiculo,
 				}
 			}));
-			APIConnection Connection = new APIConnection("https://api-host.example/" + DeleteVehiculoEndPoint);
+			APIConnection Connection = new APIConnection(App.URL + DeleteVehiculoEndPoint);
 			await Connection.GetData(DatosDeleteVehiculo);
 			if (!Connection.Error)
 			{

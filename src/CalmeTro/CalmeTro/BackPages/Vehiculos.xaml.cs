@@ -37,7 +37,7 @@ namespace CalmeTro.BackPages
 			this.ProcessingIndicator.IsVisible = true;
 			var Param = new { SecurityToken = "12345", DatosUsuario = new { id_usuariof = App.Usuario.Id_usuariof, Correo = App.Usuario.Correo} };
 			var DataToSend = new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(Param));
-			APIConnection Connection = new APIConnection("https://backend.example/" + GetVehiculosEndPoint);
+			APIConnection Connection = new APIConnection(App.URL + GetVehiculosEndPoint);
 			await Connection.GetData(DataToSend);
 			if (!Connection.Error)
 			{
@@ -103,7 +103,7 @@ namespace CalmeTro.BackPages
 				this.btnGuardarVehiculo.IsEnabled = false;
 				var Param = new { SecurityToken = "12345", DatosVehiculo = new { id_usuariof = App.Usuario.Id_usuariof, Correo = App.Usuario.Correo, Matricula = txtMatricula.Text, Marca = txtMarca.Text, Modelo = txtModelo.Text, Color = txtColor.Text } };
 				var DataToSend = new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(Param));
-				APIConnection Connection = new APIConnection("https://backend.example/" + SetVehiculoEndPoint);
+				APIConnection Connection = new APIConnection(App.URL + SetVehiculoEndPoint);
 				await Connection.GetData(DataToSend);
 				if (!Connection.Error)
 				{
