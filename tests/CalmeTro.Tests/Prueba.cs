@@ -50,6 +50,13 @@ namespace CalmeTro.Tests
             return correo;
         }
 
+        protected static long IdDe(string correo, string clave = "clave1")
+            => (long)Api("Users/login", new { Body = new { Email = correo, Password = clave } })["ResponseBody"][0]["Id_usuariof"];
+
+        // What only a test does: the card gateway confirms the payment whose reference the screen shows.
+        protected JObject ConfirmarPago()
+            => Api("Pagos/Confirmar", new { Referencia = System.Text.RegularExpressions.Regex.Match(Pantalla, @"Referencia=(\w+)").Groups[1].Value });
+
         // Launches the app and logs in from Registro's "Iniciar Sesión", as a registered user does.
         protected string Entrar(string correo, string clave = "clave1")
         {
