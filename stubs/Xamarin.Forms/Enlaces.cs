@@ -22,14 +22,16 @@ namespace Xamarin.Forms
         public Type ReturnType { get; }
         public object DefaultValue { get; }
         internal Action<BindableObject, object, object> Cambio;
+        internal Func<BindableObject, object, object> Ajuste;   // coerceValue: the value kept for the one set
 
-        BindableProperty(string nombre, Type tipo, object porDefecto, Action<BindableObject, object, object> cambio)
+        BindableProperty(string nombre, Type tipo, object porDefecto, Action<BindableObject, object, object> cambio, Func<BindableObject, object, object> ajuste)
         {
-            PropertyName = nombre; ReturnType = tipo; DefaultValue = porDefecto; Cambio = cambio;
+            PropertyName = nombre; ReturnType = tipo; DefaultValue = porDefecto; Cambio = cambio; Ajuste = ajuste;
         }
 
-        internal static BindableProperty Crear<T>(string nombre, object porDefecto = null, Action<BindableObject, object, object> cambio = null)
-            => new BindableProperty(nombre, typeof(T), porDefecto ?? (typeof(T).IsValueType ? default(T) : null), cambio);
+        internal static BindableProperty Crear<T>(string nombre, object porDefecto = null, Action<BindableObject, object, object> cambio = null,
+            Func<BindableObject, object, object> ajuste = null)
+            => new BindableProperty(nombre, typeof(T), porDefecto ?? (typeof(T).IsValueType ? default(T) : null), cambio, ajuste);
     }
 
     public abstract class BindingBase { }
@@ -87,6 +89,7 @@ namespace Xamarin.Forms
         public void SetValue(BindableProperty property, object value)
         {
             var anterior = GetValue(property);
+            if (property.Ajuste != null) value = property.Ajuste(this, value);
             if (Equals(anterior, value)) return;
             valores[property] = value;
             property.Cambio?.Invoke(this, anterior, value);

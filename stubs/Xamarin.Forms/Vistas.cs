@@ -230,7 +230,7 @@ namespace Xamarin.Forms
         public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Crear<IList>(nameof(ItemsSource), null,
             (b, anterior, nuevo) => ((Picker)b).CambiarFuente((IList)anterior, (IList)nuevo));
         public static readonly BindableProperty SelectedIndexProperty = BindableProperty.Crear<int>(nameof(SelectedIndex), -1,
-            (b, anterior, nuevo) => ((Picker)b).IndiceCambiado());
+            (b, anterior, nuevo) => ((Picker)b).IndiceCambiado(), (b, v) => Math.Clamp((int)v, -1, ((Picker)b).Items.Count - 1));   // as Forms: kept within the items
         public static readonly BindableProperty TextColorProperty = BindableProperty.Crear<Color>(nameof(TextColor), Color.Default);
 
         public IList<string> Items { get; } = new List<string>();
