@@ -253,10 +253,21 @@ namespace Xamarin.Forms
         {
             if (anterior is INotifyCollectionChanged a) a.CollectionChanged -= FuenteCambiada;
             if (nueva is INotifyCollectionChanged n) n.CollectionChanged += FuenteCambiada;
-            Recargar();
+            Vaciar();
         }
 
-        void FuenteCambiada(object sender, NotifyCollectionChangedEventArgs e) => Recargar();
+        void FuenteCambiada(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            if (e.Action == NotifyCollectionChangedAction.Add || e.Action == NotifyCollectionChangedAction.Remove) Recargar(); else Vaciar();
+        }
+
+        // Como Forms: una fuente nueva (o un Reset) vacía los Items primero, y eso deja la selección en -1.
+        void Vaciar()
+        {
+            Items.Clear();
+            if (SelectedIndex != -1) SelectedIndex = -1;
+            Recargar();
+        }
 
         void Recargar()
         {
