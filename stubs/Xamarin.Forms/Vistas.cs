@@ -29,8 +29,10 @@ namespace Xamarin.Forms
             return true;
         }
 
+        // As on a phone, only a focused view loses the focus.
         public void Unfocus()
         {
+            if (!IsFocused) return;
             IsFocused = false;
             Unfocused?.Invoke(this, new FocusEventArgs(this, false));
         }
