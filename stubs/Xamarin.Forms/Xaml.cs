@@ -139,11 +139,11 @@ namespace Xamarin.Forms.Xaml
 
         static object Valor(string texto, Type tipo) => tipo == typeof(string) || tipo == typeof(object) ? texto : DesdeTexto(texto, tipo);
 
-        // What Forms' type converters do with the text of an attribute.
+        // What Forms' type converters do with the text of an attribute (a number is a size, not a NamedSize).
         internal static object DesdeTexto(string texto, Type tipo)
         {
             if (tipo.IsEnum) return Enum.Parse(tipo, texto, true);
-            if (tipo == typeof(double) && Enum.TryParse<NamedSize>(texto, out var tamaño)) return Device.GetNamedSize(tamaño, typeof(Label));
+            if (tipo == typeof(double) && !double.TryParse(texto, NumberStyles.Float, CultureInfo.InvariantCulture, out _) && Enum.TryParse<NamedSize>(texto, out var tamaño)) return Device.GetNamedSize(tamaño, typeof(Label));
             var parse = tipo.GetMethod("Parse", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static, new[] { typeof(string) });
             if (parse != null && !tipo.IsPrimitive) return parse.Invoke(null, new object[] { texto });
             var implicito = tipo.GetMethod("op_Implicit", new[] { typeof(string) });
