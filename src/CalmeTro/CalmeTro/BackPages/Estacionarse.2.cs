@@ -216,6 +216,7 @@ namespace CalmeTro.BackPages
             {
                 try
                 {
+                    ListaMunicipios = new List<string>();
                     var data = new StringContent(JsonConvert.SerializeObject(new { apiPass = App.apiPass, data = new { Estado = estadoSelected } }));
                     var Connection = new APIConnection(App.URL + EndPointGetMunicipios);
                     await Connection.GetData(data);
