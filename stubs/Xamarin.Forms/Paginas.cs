@@ -139,12 +139,14 @@ namespace Xamarin.Forms
         }
     }
 
-    // What the platform shows: the application's page on view (the leaf of its navigation), the popups
-    // over it and the alerts waiting for an answer, first on top.
+    // What the platform shows: the application's page on view (the leaf of its navigation, or the menu drawer
+    // over it), the popups over it and the alerts waiting for an answer, first on top.
     public static class Pantalla
     {
+        static Page aparecida;
+
         public static List<Alerta> Alertas { get; } = new List<Alerta>();
-        public static Page PaginaActual { get; private set; }
+        public static Page PaginaActual => Hoja(Application.Current?.MainPage, true);
 
         internal static Task<bool> Mostrar(Page pagina, string titulo, string mensaje, string aceptar, string cancelar)
         {
@@ -153,19 +155,20 @@ namespace Xamarin.Forms
             return alerta.Respuesta.Task;
         }
 
-        static Page Hoja(Page pagina) => pagina switch
+        static Page Hoja(Page pagina, bool conMenu) => pagina switch
         {
-            NavigationPage nav => Hoja(nav.CurrentPage),
-            MasterDetailPage md => Hoja(md.IsPresented ? md.Master : md.Detail),
+            NavigationPage nav => Hoja(nav.CurrentPage, conMenu),
+            MasterDetailPage md => Hoja(conMenu && md.IsPresented ? md.Master : md.Detail, conMenu),
             _ => pagina
         };
 
+        // The drawer opens over the detail page, which stays appeared.
         internal static void ActualizarVisible()
         {
-            var nueva = Hoja(Application.Current?.MainPage);
-            if (ReferenceEquals(nueva, PaginaActual)) return;
-            var anterior = PaginaActual;
-            PaginaActual = nueva;
+            var nueva = Hoja(Application.Current?.MainPage, false);
+            if (ReferenceEquals(nueva, aparecida)) return;
+            var anterior = aparecida;
+            aparecida = nueva;
             anterior?.SendDisappearing();
             nueva?.SendAppearing();
         }
@@ -173,7 +176,7 @@ namespace Xamarin.Forms
         internal static void Reiniciar()
         {
             Alertas.Clear();
-            PaginaActual = null;
+            aparecida = null;
         }
     }
 
