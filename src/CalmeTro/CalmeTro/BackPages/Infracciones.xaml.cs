@@ -216,6 +216,7 @@ namespace CalmeTro.BackPages
             {
                 try
                 {
+                    ListaMunicipios = new List<String>();
                     StringContent JSONRequest = new StringContent(JsonConvert
                    .SerializeObject(new GenericRequest<string, GetMunicipiosRequest<string>>
                    (
