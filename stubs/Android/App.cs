@@ -89,9 +89,6 @@ namespace Android.App
         readonly List<Alarm> alarms = new List<Alarm>();
         internal AlarmManager() { }
 
-        // The alarms set and not yet delivered.
-        public IReadOnlyList<Alarm> Pending { get { lock (alarms) return alarms.ToList(); } }
-
         // Setting an alarm for the same pending intent replaces the earlier one, as on Android.
         public void Set(AlarmType type, long triggerAtMillis, PendingIntent operation)
         {

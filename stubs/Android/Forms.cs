@@ -4,14 +4,8 @@ namespace Xamarin.Forms
 {
     public static class Forms
     {
-        public static bool IsInitialized { get; private set; }
-        public static global::Android.Content.Context Context { get; private set; }
-
-        public static void Init(global::Android.Content.Context activity, global::Android.OS.Bundle bundle)
-        {
-            Context = activity;
-            IsInitialized = true;
-        }
+        // Nothing to set up: the stand-in's views need no platform renderers.
+        public static void Init(global::Android.Content.Context activity, global::Android.OS.Bundle bundle) { }
     }
 }
 

@@ -10,7 +10,7 @@ namespace CalmeTro.Phone
 {
     public class Telefono
     {
-        int notificacionesVistas;
+        readonly HashSet<Android.App.Notification> notificacionesVistas = new HashSet<Android.App.Notification>();
         int erroresVistos;
 
         static Android.App.AlarmManager Alarmas
@@ -20,7 +20,7 @@ namespace CalmeTro.Phone
         public string Encender()
         {
             BucleUI.Reiniciar();
-            notificacionesVistas = Android.App.NotificationManager.FromContext(Android.App.Application.Context).Publicadas.Count;
+            notificacionesVistas.UnionWith(Android.App.NotificationManager.FromContext(Android.App.Application.Context).Publicadas);
             BucleUI.Ejecutar(() => Android.App.Activity.Launch(typeof(CalmeTro.Droid.MainActivity).Assembly));
             return Pantalla();
         }
@@ -181,9 +181,9 @@ namespace CalmeTro.Phone
             foreach (var popup in PopupNavigation.Instance.PopupStack) { salida.AppendLine("---- ventana emergente ----"); Pintar(salida, popup); }
             foreach (var alerta in Xamarin.Forms.Pantalla.Alertas.Take(1))
                 salida.AppendLine("** ALERTA: " + alerta.Titulo + " | " + alerta.Mensaje + " | " + string.Join(" ", new[] { alerta.Aceptar, alerta.Cancelar }.Where(b => b != null).Select(b => "[" + b + "]")));
-            var notificaciones = Android.App.NotificationManager.FromContext(Android.App.Application.Context).Publicadas;
-            foreach (var n in notificaciones.Skip(notificacionesVistas)) salida.AppendLine("!! NOTIFICACIÓN: " + n.Title + " | " + n.Text);
-            notificacionesVistas = notificaciones.Count;
+            // A notification posted again with its id shows again, updated.
+            foreach (var n in Android.App.NotificationManager.FromContext(Android.App.Application.Context).Publicadas.Where(notificacionesVistas.Add))
+                salida.AppendLine("!! NOTIFICACIÓN: " + n.Title + " | " + n.Text);
             foreach (var e in BucleUI.Errores.Skip(erroresVistos)) salida.AppendLine("!! ERROR: " + e.Message);
             erroresVistos = BucleUI.Errores.Count;
             return salida.ToString();

@@ -59,7 +59,6 @@ namespace Xamarin.Forms
         bool contextoPropio;
 
         public event PropertyChangedEventHandler PropertyChanged;
-        public event EventHandler BindingContextChanged;
 
         public object BindingContext
         {
@@ -78,7 +77,6 @@ namespace Xamarin.Forms
             contexto = valor;
             foreach (var par in enlaces.ToList()) Aplicar(par.Key, par.Value);
             OnBindingContextChanged();
-            BindingContextChanged?.Invoke(this, EventArgs.Empty);
         }
 
         protected virtual void OnBindingContextChanged() { }

@@ -17,7 +17,6 @@ namespace Xamarin.Forms
     {
         public string Title { get; set; }
         public Thickness Padding { get; set; }
-        public bool IsBusy { get; set; }
         public INavigation Navigation => new Navegacion(this);
 
         public Task DisplayAlert(string title, string message, string cancel) => Pantalla.Mostrar(this, title, message, null, cancel);
@@ -117,10 +116,6 @@ namespace Xamarin.Forms
         }
 
         internal override IEnumerable<Element> Hijos => new Element[] { principal };
-
-        protected virtual void OnStart() { }
-        protected virtual void OnSleep() { }
-        protected virtual void OnResume() { }
     }
 
     public sealed class Alerta
@@ -214,9 +209,6 @@ namespace Xamarin.Forms
 
     public static class Device
     {
-        public const string Android = "Android";
-        public static string RuntimePlatform => Android;
-
         public static void BeginInvokeOnMainThread(Action action) => BucleUI.Encolar(action);
         public static void StartTimer(TimeSpan interval, Func<bool> callback) => BucleUI.Temporizador(interval, callback);
 

@@ -20,7 +20,6 @@ namespace Xamarin.Forms
         public static readonly Color White = new Color(1, 1, 1);
         public static readonly Color Red = FromRgb(255, 0, 0);
         public static readonly Color Green = FromRgb(0, 128, 0);
-        public static readonly Color Gray = FromRgb(128, 128, 128);
 
         public static Color FromRgb(int r, int g, int b) => new Color(r / 255.0, g / 255.0, b / 255.0);
 
@@ -157,7 +156,6 @@ namespace Xamarin.Forms
 
     public class Keyboard
     {
-        public static Keyboard Default { get; } = new Keyboard();
         public static Keyboard Numeric { get; } = new Keyboard();
         public static Keyboard Email { get; } = new Keyboard();
 

@@ -111,7 +111,6 @@ namespace Xamarin.Forms
     public class Frame : ContentView
     {
         public float CornerRadius { get; set; }
-        public bool HasShadow { get; set; } = true;
     }
 
     [ContentProperty(nameof(Content))]
