@@ -163,7 +163,6 @@ namespace CalmeTro.Phone
         {
             Layout<View> l => l.Children,
             ContentView c => new[] { c.Content },
-            ScrollView s => new[] { s.Content },
             ContentPage p => new[] { p.Content },
             ViewCell c => new[] { c.View },
             _ => Array.Empty<Element>()

@@ -113,13 +113,9 @@ namespace Xamarin.Forms
         public float CornerRadius { get; set; }
     }
 
-    [ContentProperty(nameof(Content))]
-    public class ScrollView : Layout
+    public class ScrollView : ContentView
     {
-        View contenido;
-        public View Content { get => contenido; set { contenido = value; Adoptar(value); } }
         public ScrollBarVisibility VerticalScrollBarVisibility { get; set; }
-        internal override IEnumerable<Element> Hijos => new Element[] { contenido };
     }
 
     public class Label : View
