@@ -167,8 +167,8 @@ namespace CalmeTro.Server
 
             rutas["Users/updateUser"] = b =>
             {
-                string correo = Texto(b, "Correo", "Email");
-                var u = usuarios.Find(x => string.Equals(x.Correo, correo, StringComparison.OrdinalIgnoreCase));
+                double? id = Numero(b, "_idUser");   // the account is the one the request names, not the email it edits
+                var u = usuarios.Find(x => x.Id == id);
                 if (u == null) return Err(SinUsuario);
                 string nombre = Texto(b, "Nombre"), apellido = Texto(b, "Apellido", "Apellidos"), password = Texto(b, "Password");
                 if (nombre != "") u.Nombre = nombre;

@@ -45,7 +45,7 @@ namespace CalmeTro.BackPages
                     }
                     var content = new StringContent(JsonConvert.SerializeObject(new
                     {
-                        _idUser = "12345",
+                        _idUser = App.Usuario.Id_usuariof,
                         userEditForm = new
                         {
                             Nombre = txtNombre.Text,
