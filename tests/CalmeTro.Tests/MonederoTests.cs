@@ -91,6 +91,18 @@ namespace CalmeTro.Tests
             App.Usuario.Estado = "OTRO";
             Hacer("answer Aceptar", "back", "tap Comprar Tiempo De Monedero", "type txtOtroTiempoEstacionamiento 2");
             Assert.Contains("** ALERTA:  | Seleccione un Estado para comprar monedero. | [Aceptar]", Hacer("tap Comprar Ahora"));
+
+            // The municipio's configuration out of reach: buying is refused, not a crash.
+            App.Usuario.Municipio = "OTRO";
+            Hacer("answer Aceptar", "pick cmbEstado JALISCO");
+            var url = App.URL;
+            try
+            {
+                App.URL = "http://127.0.0.1:1/";
+                Hacer("pick cmbMunicipio ZAPOPAN", "answer Aceptar");
+            }
+            finally { App.URL = url; }
+            Assert.Contains("** ALERTA:  | No se pudo obtener la configuración del municipio, intentelo mas tarde. | [Aceptar]", Hacer("tap Comprar Ahora"));
         }
     }
 }

@@ -251,6 +251,13 @@ namespace CalmeTro.BackPages
                 return false;
             }
 
+            if (ConfMunicipio == null)
+            {
+                await DisplayAlert("", "No se pudo obtener la configuración del municipio, intentelo mas tarde.", "Aceptar");
+                cmbMunicipio.Focus();
+                return false;
+            }
+
             if (string.IsNullOrEmpty(txtOtroTiempoEstacionamiento.Text))
             {
                 await DisplayAlert("", "Ingrese el tiempo para la compra de su Monedero", "Aceptar");
@@ -328,6 +335,7 @@ namespace CalmeTro.BackPages
 
         private void cmbMunicipio_SelectedIndexChanged(object sender, EventArgs e)
         {
+            ConfMunicipio = null;
             if (cmbMunicipio.SelectedIndex != -1)
             {
                 GetConfigMunicipio(cmbMunicipio.SelectedItem.ToString());
