@@ -31,6 +31,9 @@ namespace Xamarin.Forms
         // Exceptions the pages let escape (on a phone they would close the app).
         public static List<Exception> Errores { get; } = new List<Exception>();
 
+        // The thread that pumps the loop, as the phone's main thread; alerts can only be shown from it.
+        internal static bool EnHiloUI => SynchronizationContext.Current == contexto;
+
         public static void Encolar(Action accion)
         {
             cola.Enqueue(accion);

@@ -145,6 +145,8 @@ namespace Xamarin.Forms
 
         internal static Task<bool> Mostrar(Page pagina, string titulo, string mensaje, string aceptar, string cancelar)
         {
+            if (!BucleUI.EnHiloUI)   // as Android, whose dialogs need the main thread's looper
+                throw new InvalidOperationException("Can't create handler inside thread that has not called Looper.prepare()");
             var alerta = new Alerta { Pagina = pagina, Titulo = titulo, Mensaje = mensaje, Aceptar = aceptar, Cancelar = cancelar };
             Alertas.Add(alerta);
             return alerta.Respuesta.Task;

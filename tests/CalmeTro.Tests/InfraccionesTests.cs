@@ -47,6 +47,16 @@ namespace CalmeTro.Tests
             Assert.StartsWith("==== Detalle De Infracción ====", Pantalla);
             Assert.DoesNotContain("ventana emergente", Pantalla);
             Assert.DoesNotContain("!! ERROR", Pantalla);
+
+            // The image out of reach: the error shows on the phone's main thread.
+            var url = App.URL;
+            try
+            {
+                App.URL = "http://127.0.0.1:1/";
+                Hacer("back", "row InfraccionesListView 3");
+            }
+            finally { App.URL = url; }
+            Assert.Contains("** ALERTA: Error | Ocurrió un error interno en su aplicación, comunicarse con el área técnica para su solución.", Pantalla);
         }
 
         [Fact]

@@ -50,16 +50,16 @@ namespace CalmeTro.BackPages
                         if (exc.InnerException is WebException inner &&
                             inner.Status == WebExceptionStatus.ProtocolError)
                         {
-                            await DisplayAlert("Advertencia", "No se puede obtener la imagen, por favor intente de nuevo mas tarde.", "Aceptar");
+                            Device.BeginInvokeOnMainThread(() => DisplayAlert("Advertencia", "No se puede obtener la imagen, por favor intente de nuevo mas tarde.", "Aceptar"));
                         }
                         else
                         {
-                            await DisplayAlert("Error", "Ocurrió un error interno en su aplicación, comunicarse con el área técnica para su solución.", "Aceptar");
+                            Device.BeginInvokeOnMainThread(() => DisplayAlert("Error", "Ocurrió un error interno en su aplicación, comunicarse con el área técnica para su solución.", "Aceptar"));
                         }
                     }
                     catch (Exception ex)
                     {
-                        await DisplayAlert("Error", ex.Message, "Aceptar");
+                        Device.BeginInvokeOnMainThread(() => DisplayAlert("Error", ex.Message, "Aceptar"));
                     }
                 });
              }
