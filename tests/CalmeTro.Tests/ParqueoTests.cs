@@ -50,7 +50,11 @@ namespace CalmeTro.Tests
 
             var bono = Api("BonosUsuarios/GetInfo", new { Id_Usuario = IdDe(correo) })["ResponseBody"]["Bono"];
             Assert.Equal(("ABC123", 0), ((string)bono["Matricula"], (int)bono["Saldo"]));
+            var cuentaAtras = Xamarin.Forms.Pantalla.PaginaActual.FindByName<Xamarin.Forms.Label>("lblTiempoRestante");
             Hacer("menu", "row navigationDrawerList 1", "tap btnOtro");   // spent, it is no longer offered
+            var alCerrar = cuentaAtras.Text;
+            Hacer("wait 2");
+            Assert.Equal(alCerrar, cuentaAtras.Text);   // the page left behind no longer ticks
             Assert.Contains("{Tiempo De Monedero | " + Tarjeta + "}\n", Pantalla);
         }
 

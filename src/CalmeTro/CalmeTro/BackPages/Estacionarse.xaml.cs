@@ -152,6 +152,17 @@ namespace CalmeTro.BackPages
             }
 		}
 
+		protected override void OnAppearing()
+		{
+			base.OnAppearing();
+
+			if (TieneEstacionamiento && !stopWatch.IsRunning)
+			{
+				stopWatch.Start();
+				RunTimer();
+			}
+		}
+
 		protected override void OnDisappearing()
 		{
 			base.OnDisappearing();
@@ -160,6 +171,8 @@ namespace CalmeTro.BackPages
 			{
 				CheckEndTime();
 			}
+
+			stopWatch.Stop();
 		}
 
         async Task GetDataMunicipio(long IdMunicipio)
@@ -445,7 +458,7 @@ namespace CalmeTro.BackPages
 					}
 				}
 
-				return true;
+				return stopWatch.IsRunning;
 			});
 		}
 
