@@ -123,6 +123,7 @@ namespace Android.App
         public string Title { get; private set; }
         public string Text { get; private set; }
         public int SmallIcon { get; private set; }
+        public string ChannelId { get; private set; }
         public NotificationDefaults Defaults { get; private set; }
         public Android.Net.Uri Sound { get; private set; }
         public PendingIntent ContentIntent { get; private set; }
@@ -137,21 +138,37 @@ namespace Android.App
             public Builder SetDefaults(NotificationDefaults defaults) { notification.Defaults = defaults; return this; }
             public Builder SetSound(Android.Net.Uri sound) { notification.Sound = sound; return this; }
             public Builder SetContentIntent(PendingIntent intent) { notification.ContentIntent = intent; return this; }
+            public Builder SetChannelId(string channelId) { notification.ChannelId = channelId; return this; }
             public Notification Build() => (Notification)notification.MemberwiseClone();
         }
     }
 
+    public enum NotificationImportance { High = 4 }
+
+    public class NotificationChannel
+    {
+        public NotificationChannel(string id, string name, NotificationImportance importance) { Id = id; }
+        public string Id { get; }
+    }
+
     public class NotificationManager
     {
+        readonly HashSet<string> channels = new HashSet<string>();
         internal NotificationManager() { }
+
+        public void CreateNotificationChannel(NotificationChannel channel) { lock (channels) channels.Add(channel.Id); }
 
         // The notifications on show, oldest first; posting again with an Id replaces that one.
         public List<Notification> Publicadas { get; } = new List<Notification>();
 
         public static NotificationManager FromContext(Context context) => (NotificationManager)context.GetSystemService(Context.NotificationService);
 
+        // From Android 8 (O) on, a notification without a created channel is dropped.
         public void Notify(int id, Notification notification)
         {
+            lock (channels)
+                if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.O && (notification.ChannelId == null || !channels.Contains(notification.ChannelId)))
+                    return;
             notification.Id = id;
             lock (Publicadas)
             {

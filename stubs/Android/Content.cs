@@ -1,5 +1,5 @@
 // Stands in for the Android SDK (Mono.Android), which cannot be had here: Context, Intent,
-// BroadcastReceiver, Bundle, SystemClock, the runtime helpers, ringtones, Uri and the views the head names.
+// BroadcastReceiver, Bundle, Build.VERSION, SystemClock, the runtime helpers, ringtones, Uri and the views the head names.
 using System;
 using System.Collections.Generic;
 using Android.App;
@@ -57,6 +57,17 @@ namespace Android.OS
     public class Bundle { }
 
     public interface IBinder { }
+
+    public enum BuildVersionCodes { O = 26, Tiramisu = 33 }
+
+    public static class Build
+    {
+        // The phone stand-in runs the manifest's target version, Android 13.
+        public static class VERSION
+        {
+            public static BuildVersionCodes SdkInt => BuildVersionCodes.Tiramisu;
+        }
+    }
 
     public static class SystemClock
     {

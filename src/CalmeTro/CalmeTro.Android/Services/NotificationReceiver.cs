@@ -19,6 +19,11 @@ namespace CalmeTro.Droid.Services
             builder.SetDefaults(NotificationDefaults.Sound | NotificationDefaults.Vibrate);
             builder.SetSound(Android.Media.RingtoneManager.GetActualDefaultRingtoneUri(context, Android.Media.RingtoneType.Notification));
             builder.SetContentIntent(pendingIntent);
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.O)
+            {
+                NotificationManager.FromContext(context).CreateNotificationChannel(new NotificationChannel("tiempo_estacionamiento", "Tiempo de estacionamiento", NotificationImportance.High));
+                builder.SetChannelId("tiempo_estacionamiento");
+            }
             Notification notification = builder.Build();
 
             //Show notification using NotificationManager
