@@ -96,8 +96,12 @@ namespace CalmeTro.Tests
             Hacer("tap btnCambiarNombreImage", "type txtNombre BEA", "tap btnCambiarApellidosImage", "type txtApellidos RUIZ",
                 "tap btnCambiarPassword", "type txtNewPassword clave2", "type txtConfirmNewPassword clave2", "type txtPassword clave1", "tap btnGuardarCambios");
             Assert.Contains("** ALERTA: Información | Datos actualizados correctamente |", Pantalla);
+            // In the same session the profile shows the new data and asks for the new password.
+            Assert.Contains("[txtNombre] ___ BEA ___ (desactivado)", Hacer("answer Aceptar", "menu", "row navigationDrawerList 5", "menu", "row navigationDrawerList 2"));
+            Hacer("tap btnCambiarApellidosImage", "type txtApellidos DIAZ", "type txtPassword clave2", "tap btnGuardarCambios");
+            Assert.Contains("** ALERTA: Información | Datos actualizados correctamente |", Pantalla);
             Hacer("answer Aceptar", "menu", "row navigationDrawerList 7", "type txtEmail " + correo, "type txtPassword clave2", "tap btnLogin");
-            Assert.Contains("[lblTituloMenu] ParkApp - BEA RUIZ", Hacer("menu"));
+            Assert.Contains("[lblTituloMenu] ParkApp - BEA DIAZ", Hacer("menu"));
         }
 
         [Fact]

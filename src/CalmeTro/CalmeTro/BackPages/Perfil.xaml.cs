@@ -70,6 +70,9 @@ namespace CalmeTro.BackPages
                                     btnGuardarCambios.IsEnabled = true;
                                     await DisplayAlert("Información", ProvList[0].Mensaje, "Aceptar");
                                     DataSaved = true;
+                                    App.Usuario.Nombre = txtNombre.Text;
+                                    App.Usuario.Apellido = txtApellidos.Text;
+                                    App.Usuario.Password = PassToSend;
                                     await Navigation.PopAsync();
                                 }
                                 else
