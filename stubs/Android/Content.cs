@@ -58,14 +58,14 @@ namespace Android.OS
 
     public interface IBinder { }
 
-    public enum BuildVersionCodes { O = 26, Tiramisu = 33 }
+    public enum BuildVersionCodes { O = 26 }
 
     public static class Build
     {
-        // The phone stand-in runs the manifest's target version, Android 13.
+        // The phone stand-in runs Android 8 (O), the first that needs notification channels.
         public static class VERSION
         {
-            public static BuildVersionCodes SdkInt => BuildVersionCodes.Tiramisu;
+            public static BuildVersionCodes SdkInt => BuildVersionCodes.O;
         }
     }
 
