@@ -49,13 +49,7 @@ namespace CalmeTro.Tests
             Assert.DoesNotContain("!! ERROR", Pantalla);
 
             // The image out of reach: the error shows on the phone's main thread.
-            var url = App.URL;
-            try
-            {
-                App.URL = "http://127.0.0.1:1/";
-                Hacer("back", "row InfraccionesListView 3");
-            }
-            finally { App.URL = url; }
+            SinServidor("back", "row InfraccionesListView 3");
             Assert.Contains("** ALERTA: Error | Ocurrió un error interno en su aplicación, comunicarse con el área técnica para su solución.", Pantalla);
         }
 
@@ -82,13 +76,7 @@ namespace CalmeTro.Tests
 
             // With the backend out of reach no estado loads, and consulting is refused.
             Hacer("answer Aceptar", "menu", "row navigationDrawerList 5");
-            var url = App.URL;
-            try
-            {
-                App.URL = "http://127.0.0.1:1/";
-                Hacer("menu", "row navigationDrawerList 4", "tap Consultar");
-            }
-            finally { App.URL = url; }
+            SinServidor("menu", "row navigationDrawerList 4", "tap Consultar");
             Assert.Contains("[cmbEstado] [Seleccionar Estado v] {}", Pantalla);
             Assert.Contains("** ALERTA: Error | Para consultar infracciones seleccione el Estado | [Aceptar]", Pantalla);
         }

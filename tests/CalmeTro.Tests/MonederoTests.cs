@@ -95,13 +95,7 @@ namespace CalmeTro.Tests
             // The municipio's configuration out of reach: buying is refused, not a crash.
             App.Usuario.Municipio = "OTRO";
             Hacer("answer Aceptar", "pick cmbEstado JALISCO");
-            var url = App.URL;
-            try
-            {
-                App.URL = "http://127.0.0.1:1/";
-                Hacer("pick cmbMunicipio ZAPOPAN", "answer Aceptar");
-            }
-            finally { App.URL = url; }
+            SinServidor("pick cmbMunicipio ZAPOPAN", "answer Aceptar");
             Assert.Contains("** ALERTA:  | No se pudo obtener la configuración del municipio, intentelo mas tarde. | [Aceptar]", Hacer("tap Comprar Ahora"));
         }
     }

@@ -36,6 +36,18 @@ namespace CalmeTro.Tests
             return Pantalla;
         }
 
+        // The commands with the backend out of reach (nothing listens on port 1), then its address back.
+        protected string SinServidor(params string[] ordenes)
+        {
+            var url = App.URL;
+            try
+            {
+                App.URL = "http://127.0.0.1:1/";
+                return Hacer(ordenes);
+            }
+            finally { App.URL = url; }
+        }
+
         protected static JObject Api(string ruta, object cuerpo)
         {
             var respuesta = cliente.PostAsync(Url + "UsuarioFinal/api/" + ruta, new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(cuerpo))).Result;
