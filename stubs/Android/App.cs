@@ -167,7 +167,7 @@ namespace Android.App
         public void Notify(int id, Notification notification)
         {
             lock (channels)
-                if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.O && (notification.ChannelId == null || !channels.Contains(notification.ChannelId)))
+                if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.O && !channels.Contains(notification.ChannelId))
                     return;
             notification.Id = id;
             lock (Publicadas)
