@@ -11,18 +11,11 @@ namespace Xamarin.Forms.Xaml
     public enum XamlCompilationOptions { Skip = 1, Compile = 2 }
 
     // The app's partial pages carry it on more than one piece.
-    [AttributeUsage(AttributeTargets.All, AllowMultiple = true)]
+    [AttributeUsage(AttributeTargets.All)]
     public sealed class XamlCompilationAttribute : Attribute
     {
         public XamlCompilationOptions XamlCompilationOptions { get; }
         public XamlCompilationAttribute(XamlCompilationOptions xamlCompilationOptions) { XamlCompilationOptions = xamlCompilationOptions; }
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class XamlFilePathAttribute : Attribute
-    {
-        public string FilePath { get; }
-        public XamlFilePathAttribute(string filePath) { FilePath = filePath; }
     }
 
     public static class Extensions

@@ -8,8 +8,8 @@ namespace CalmeTro {
     /// <summary>
     ///  Master Detail Page in XAML
     /// </summary>
-    [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-    public partial class MasterDetailMenu : global::Xamarin.Forms.MasterDetailPage {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class MasterDetailMenu : MasterDetailPage {
         
         public System.Collections.Generic.List<MasterDetailMenuMenuItem> menuList { get; set; }
         

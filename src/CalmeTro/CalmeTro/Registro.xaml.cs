@@ -10,8 +10,8 @@ using CalmeTro.TypesClasses;
 using Plugin.DeviceInfo;
 
 namespace CalmeTro {
-    [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-    public partial class Registro : global::Xamarin.Forms.ContentPage {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class Registro : ContentPage {
         private string IdDispositivo;
         Entry FieldNombre;
         Entry FieldApellidos;

@@ -4,14 +4,9 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 
 namespace CalmeTro.BackPages {
-    
-    
-    /// <summary>
-    /// Estacionarse
-    /// </summary>
-    public partial class Estacionarse : global::Xamarin.Forms.ContentPage {
+    public partial class Estacionarse : ContentPage {
 
-        private void EstacionamientosList_ItemTapped(object sender, global::Xamarin.Forms.ItemTappedEventArgs e) {
+        private void EstacionamientosList_ItemTapped(object sender, ItemTappedEventArgs e) {
             CalmeTro.ResponseHandlers.Parking Est = (CalmeTro.ResponseHandlers.Parking)EstacionamientosList.SelectedItem;
             
             lblMatriculaEstacionamiento.Text = "Activado para el vehículo " + Est.Matricula;

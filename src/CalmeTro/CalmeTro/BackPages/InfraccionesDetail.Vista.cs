@@ -10,7 +10,6 @@ using System.Runtime.CompilerServices;
 
 namespace CalmeTro.BackPages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class InfraccionesDetail : ContentPage
     {
         private Label lblMatricula;
