@@ -23,7 +23,7 @@ namespace CalmeTro.BackPages
 
         private void initiateProgressUpdate()
         {
-            animateProgress(progressUtils.getSweepAngle(Convert.ToInt32(TiempoMaximoEst), TiempoTrascurridoEst));
+            animateProgress(progressUtils.getSweepAngle(Convert.ToInt32(TiempoMaximoEst), TiempoRestanteEst));
         }
 
 
@@ -94,8 +94,7 @@ namespace CalmeTro.BackPages
             {
                 try
                 {
-                    var Result = new ResponseHandler();
-                    Result = JsonConvert.DeserializeObject<ResponseHandler>(Connection.Response);
+                    var Result = JsonConvert.DeserializeObject<ResponseHandler>(Connection.Response);
                     if (string.IsNullOrEmpty(Result.Error))
                     {
                         if (cmbFormaPago.SelectedItem.ToString() == "Tarjeta De Crédito/Débito")
@@ -172,8 +171,7 @@ namespace CalmeTro.BackPages
                 await Connection.GetData(data);
                 if (!Connection.Error)
                 {
-                    var Result = new ResponseHandler();
-                    Result = JsonConvert.DeserializeObject<ResponseHandler>(Connection.Response);
+                    var Result = JsonConvert.DeserializeObject<ResponseHandler>(Connection.Response);
                     var resultado = Result.ParseJSONToEstados(Result.ResponseBody,this);
 
                     for (int i = 0; i < resultado.Count; i++)
@@ -212,7 +210,7 @@ namespace CalmeTro.BackPages
         {
             ProcessingIndicator.IsVisible = true;
             var estadoSelected = cmbEstado.SelectedItem.ToString();
-            if (!estadoSelected.ToString().Equals(""))
+            if (!estadoSelected.Equals(""))
             {
                 try
                 {
@@ -222,8 +220,7 @@ namespace CalmeTro.BackPages
                     await Connection.GetData(data);
                     if (!Connection.Error)
                     {
-                        var Result = new ResponseHandler();
-                        Result = JsonConvert.DeserializeObject<ResponseHandler>(Connection.Response);
+                        var Result = JsonConvert.DeserializeObject<ResponseHandler>(Connection.Response);
                         var resultado = Result.ParseJSONToMunicipios(Result.ResponseBody,this);
                         for (int i = 0; i < resultado.Count; i++)
                         {
@@ -269,8 +266,7 @@ namespace CalmeTro.BackPages
             
                 try
                 {
-                    var Result = new ResponseHandler();
-                    Result = JsonConvert.DeserializeObject<ResponseHandler>(Connection.Response);
+                    var Result = JsonConvert.DeserializeObject<ResponseHandler>(Connection.Response);
                     if (string.IsNullOrEmpty(Result.Error))
                     {
                         ObservableCollection<Vehiculo> respuesta = Result.ParseJSONToVehiculos(Result.ResponseBody,this);
@@ -456,7 +452,7 @@ namespace CalmeTro.BackPages
                     try
                     {
                         CostoEstacionamiento = CalculaCostoEstacionamiento(Int32.Parse(txtOtroTiempoEstacionamiento.Text.Trim()));
-                        lblCostoEstacionamiento.Text = "$" + CostoEstacionamiento.ToString(string.Format("F{0}", 2));
+                        lblCostoEstacionamiento.Text = "$" + CostoEstacionamiento.ToString("F2");
                     }
                     catch
                     {
@@ -477,9 +473,9 @@ namespace CalmeTro.BackPages
             if (cmbVehiculo.SelectedIndex != -1)
             {
                 var itemSeleccionado = cmbVehiculo.SelectedItem.ToString();
-                if (!itemSeleccionado.ToString().Equals("") && cmbVehiculo.ItemsSource.Count > 0)
+                if (!itemSeleccionado.Equals("") && cmbVehiculo.ItemsSource.Count > 0)
                 {
-                    var array = itemSeleccionado.ToString().Split('~');
+                    var array = itemSeleccionado.Split('~');
 
                     this.txtMatricula.Text = array[0].Trim();
                     cmbVehiculo.SelectedIndex = -1;
@@ -650,7 +646,7 @@ namespace CalmeTro.BackPages
                 string[] selString = txtTiempoEstacionamiento.SelectedItem.ToString().Split(' ');
                 CostoEstacionamiento = CalculaCostoEstacionamiento(Int32.Parse(selString[0].Trim()));
 
-                lblCostoEstacionamiento.Text = "$"+CostoEstacionamiento.ToString(string.Format("F{0}", 2));
+                lblCostoEstacionamiento.Text = "$"+CostoEstacionamiento.ToString("F2");
             }
         }
 

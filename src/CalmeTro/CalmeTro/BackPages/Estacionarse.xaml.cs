@@ -59,7 +59,7 @@ namespace CalmeTro.BackPages
         bool NotifiedLowTime;
 
         SKPaintSurfaceEventArgs args;
-		int TiempoTrascurridoEst;
+		int TiempoRestanteEst;
 		decimal TiempoMaximoEst;
 		double PercentageRun;
 		bool NotificadoNuevoTiempo;
@@ -304,8 +304,8 @@ namespace CalmeTro.BackPages
 							lblMatriculaEstacionamiento.Text = "Activado para el vehículo " + tempList[0].Matricula;
 							lblFechaActivacion.Text = tempList[0].FechaEstacionamiento.ToString("dddd dd \"de\" MMMM \"de\" yyyy", new CultureInfo("es-MX"));
 							lblMunicipioActivacion.Text = tempList[0].Municipio;
-							lblHoraActivacion.Text = new DateTime(tempList[0].HoraInicio.Ticks).ToString("dddd dd \"de\" MMMM \"de\" yyyy \"a las\" hh:mm tt");
-							lblHoraFinActivacion.Text = new DateTime(tempList[0].HoraFin.Ticks).ToString("dddd dd \"de\" MMMM \"de\" yyyy \"a las\" hh:mm tt");
+							lblHoraActivacion.Text = tempList[0].HoraInicio.ToString("dddd dd \"de\" MMMM \"de\" yyyy \"a las\" hh:mm tt");
+							lblHoraFinActivacion.Text = tempList[0].HoraFin.ToString("dddd dd \"de\" MMMM \"de\" yyyy \"a las\" hh:mm tt");
                             if (tempList[0].TiempoComprado > 1)
                             {
                                 lblTiempo.Text = tempList[0].TiempoComprado.ToString() + " Horas";
@@ -381,9 +381,6 @@ namespace CalmeTro.BackPages
 
 		private void RunTimer()
 		{
-			ITimerService myTimer;
-			myTimer = DependencyService.Get<ITimerService>();
-
 			Device.StartTimer(new TimeSpan(0, 0, defaultTimespan), () =>
 			{
 				if (stopWatch.IsRunning)
@@ -445,7 +442,7 @@ namespace CalmeTro.BackPages
 								lblTiempoRestante.Text = TimeRemmain.ToString("hh") + HoursWord + TimeRemmain.ToString("mm") + MinutesWord + TimeRemmain.ToString("ss") + SegundosWord;
 							}
 
-							TiempoTrascurridoEst = (int)TimeRemmain.TotalSeconds;
+							TiempoRestanteEst = (int)TimeRemmain.TotalSeconds;
 							canvas.InvalidateSurface();
 
 							CheckEndTime();
@@ -495,9 +492,9 @@ namespace CalmeTro.BackPages
 			}
 		}
 
-		private async void OnCanvasViewPaintSurfaceAsync(object sender, SKPaintSurfaceEventArgs args1)
+		private async void OnCanvasViewPaintSurfaceAsync(object sender, SKPaintSurfaceEventArgs e)
 		{
-			args = args1;
+			args = e;
 			await drawGaugeAsync();
 		}
 
@@ -509,8 +506,8 @@ namespace CalmeTro.BackPages
             int HoraFontSize = 220;
             int minuteFontSize = 70;
             int MessageFontSize = 80;
-            int yoursTextY = 200;
-            int yaxisTextY = 100;
+            int leyendaTextY = 200;
+            int minutosTextY = 100;
             float startAngle = -220;
             float sweepAngle = 260;
 
@@ -525,11 +522,11 @@ namespace CalmeTro.BackPages
                 canvas.Clear();
 
                 float FactHeight = progressUtils.getFactoredHeight(viewPortHeight);
-                int radians = info.Width / 2;
+                int centroX = info.Width / 2;
                 float fradious = progressUtils.getFactoredHeight(radius);
-                int left = (int)(radians - fradious);
-                int top = (int)(fradious - fradious + FactHeight);
-                int right = (int)(radians + fradious);
+                int left = (int)(centroX - fradious);
+                int top = (int)FactHeight;
+                int right = (int)(centroX + fradious);
                 int bottom = (int)(fradious + fradious + FactHeight);
 
                 SKPaint grayPaint = new SKPaint
@@ -563,14 +560,14 @@ namespace CalmeTro.BackPages
                     StrokeCap = SKStrokeCap.Round
                 };
 
-                SKRect rect = new SKRect((float)left, top, right, bottom);
+                SKRect rect = new SKRect(left, top, right, bottom);
                 SKPath grayPath = new SKPath();
                 grayPath.AddArc(rect, startAngle, sweepAngle);
                 canvas.DrawPath(grayPath, grayPaint);
 
                 SKPath accentPath = new SKPath();
 
-                accentPath.AddArc(rect, startAngle, (float)progressUtils.getSweepAngle(Convert.ToInt32(TiempoMaximoEst), TiempoTrascurridoEst));
+                accentPath.AddArc(rect, startAngle, progressUtils.getSweepAngle(Convert.ToInt32(TiempoMaximoEst), TiempoRestanteEst));
                 canvas.DrawPath(accentPath, accentPaint);
 
                 using (SKPaint hourtextPaint = new SKPaint())
@@ -581,7 +578,7 @@ namespace CalmeTro.BackPages
                     hourtextPaint.TextAlign = SKTextAlign.Center;
                     hourtextPaint.TextSize = progressUtils.getFactoredHeight(HoraFontSize);
                     hourtextPaint.Typeface = SKTypeface.FromFamilyName("Arial", SKFontStyleWeight.Bold, SKFontStyleWidth.Normal, SKFontStyleSlant.Upright);
-                    canvas.DrawText((TiempoTrascurridoEst / 60).ToString(), radians, fradious + progressUtils.getFactoredHeight(yaxisTextY), hourtextPaint);
+                    canvas.DrawText((TiempoRestanteEst / 60).ToString(), centroX, fradious + progressUtils.getFactoredHeight(minutosTextY), hourtextPaint);
                 }
 
                 using (SKPaint minutetextPaint = new SKPaint())
@@ -591,7 +588,7 @@ namespace CalmeTro.BackPages
                     minutetextPaint.Color = SKColor.Parse("#676a69");
                     minutetextPaint.TextAlign = SKTextAlign.Center;
                     minutetextPaint.TextSize = progressUtils.getFactoredHeight(minuteFontSize);
-                    canvas.DrawText("Minutos Restantes", radians, fradious + progressUtils.getFactoredHeight(yoursTextY), minutetextPaint);
+                    canvas.DrawText("Minutos Restantes", centroX, fradious + progressUtils.getFactoredHeight(leyendaTextY), minutetextPaint);
                 }
 
 
