@@ -11,8 +11,8 @@ namespace CalmeTro
 		public MainPage()
 		{
 			InitializeComponent();
-			base.BindingContext = new AppColors();
-			base.Title = base.Title + " - " + App.Usuario.Nombre + " " + App.Usuario.Apellido;
+			BindingContext = new AppColors();
+			Title = Title + " - " + App.Usuario.Nombre + " " + App.Usuario.Apellido;
 			lblSalir = (Label)FindByName("lblLogout");
 			lblSalir.Text += App.MainUserEmail;
 		}
@@ -35,9 +35,9 @@ namespace CalmeTro
 		private void CerrarSesion(object Sender, EventArgs args)
 		{
 			App.UserLoged = false;
-			Xamarin.Forms.Application.Current.Properties["KeepSessionActive"] = 0;
+			Application.Current.Properties["KeepSessionActive"] = 0;
 			App.KeepSessionActive = false;
-			Xamarin.Forms.Application.Current.MainPage = new Login();
+			Application.Current.MainPage = new Login();
 		}
 
 		private async void AbrirVehiculos(object Sender, EventArgs Args)

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using CalmeTro.TypesClasses;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -11,15 +13,15 @@ namespace CalmeTro {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MasterDetailMenu : MasterDetailPage {
         
-        public System.Collections.Generic.List<MasterDetailMenuMenuItem> menuList { get; set; }
+        public List<MasterDetailMenuMenuItem> menuList { get; set; }
         
         public MasterDetailMenu() {
             this.InitializeComponent();
             this.lblTituloMenu.Text = "ParkApp - " + App.Usuario.Nombre + " " + App.Usuario.Apellido;
-            this.BindingContext = new CalmeTro.TypesClasses.AppColors();
-            Xamarin.Forms.Color FontIconTextMenu = Xamarin.Forms.Color.FromHex("FFFFFF");
+            this.BindingContext = new AppColors();
+            Color FontIconTextMenu = Color.FromHex("FFFFFF");
 
-            this.menuList = new System.Collections.Generic.List<MasterDetailMenuMenuItem>();
+            this.menuList = new List<MasterDetailMenuMenuItem>();
             this.navigationDrawerList.BackgroundColor = App.COLOR_MENUBAR;
             this.ContentMain.BackgroundColor = App.COLOR_MENUBAR;
 
@@ -41,7 +43,7 @@ namespace CalmeTro {
             this.menuList.Add(MenuLogOut);
             navigationDrawerList.ItemsSource = this.menuList;
 
-            NavigationPage nav = new NavigationPage((Page)Activator.CreateInstance(typeof(BackPages.Estacionarse))) { BarBackgroundColor = App.COLOR_APPBAR };
+            NavigationPage nav = new NavigationPage(new BackPages.Estacionarse()) { BarBackgroundColor = App.COLOR_APPBAR };
             nav.BackgroundColor = App.COLOR_FONDO_WIDGET;
 
             base.Detail = nav;

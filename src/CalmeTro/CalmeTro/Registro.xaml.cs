@@ -113,8 +113,8 @@ namespace CalmeTro {
                 Processing.IsVisible = false;
                 BtnRegistrarse.IsEnabled = true;
                 if (ParsedResponse.Count > 0 && String.IsNullOrEmpty(JSONResponse.Error)) {
-                    Xamarin.Forms.Application.Current.Properties["Registered"] = 1;
-                    Xamarin.Forms.Application.Current.Properties["MainUserEmail"] = txtEmail.Text;
+                    Application.Current.Properties["Registered"] = 1;
+                    Application.Current.Properties["MainUserEmail"] = txtEmail.Text;
                     await DisplayAlert("Información", ParsedResponse[0].Mensaje, "Aceptar");
                     await Navigation.PushAsync(new Login());
                 }
@@ -202,13 +202,13 @@ namespace CalmeTro {
         async void GetMunicipios(object sender, EventArgs args) {
             Processing.IsVisible = true;
             String Valor = ComboEstado.SelectedItem.ToString();
-            if (!(Valor.ToString().Equals(""))) {
+            if (!(Valor.Equals(""))) {
                 try {
                     GetLastEstadoSelected();
                     var data = new {
                         Header = "12345",
                         Body = new { 
-                            estado = Valor.ToString()
+                            estado = Valor
                         }
                     };
                     APIConnection Connection =

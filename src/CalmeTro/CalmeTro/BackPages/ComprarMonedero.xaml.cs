@@ -67,11 +67,11 @@ namespace CalmeTro.BackPages
                     resp = new ResponseHandler();
                 }
 
-                List<Estados> ListaEsados = resp.ParseJSONToEstados(resp.ResponseBody, this);
+                List<Estados> Estados = resp.ParseJSONToEstados(resp.ResponseBody, this);
 
-                for (int i = 0; i < ListaEsados.Count; i++)
+                for (int i = 0; i < Estados.Count; i++)
                 {
-                    ListaEstados.Add(ListaEsados[i].Estado);
+                    ListaEstados.Add(Estados[i].Estado);
                     if (ListaEstados[i].ToString() == App.Usuario.Estado)
                     {
                         EstadoIndex = i;
@@ -102,8 +102,8 @@ namespace CalmeTro.BackPages
 
             ProcessingIndicator.IsVisible = true;
             string Estado = cmbEstado.SelectedItem.ToString();
-            int MunicipicioIndex = -1;
-            if (!Estado.ToString().Equals(""))
+            int MunicipioIndex = -1;
+            if (!Estado.Equals(""))
             {
                 try
                 {
@@ -136,7 +136,7 @@ namespace CalmeTro.BackPages
                         ListaMunicipios.Add(ListMunicipios[i].Municipio);
                         if (ListaMunicipios[i].ToString() == App.Usuario.Municipio)
                         {
-                            MunicipicioIndex = i;
+                            MunicipioIndex = i;
                         }
                     }
 
@@ -151,9 +151,9 @@ namespace CalmeTro.BackPages
 
                 cmbMunicipio.ItemsSource = ListaMunicipios;
 
-                if (MunicipicioIndex != -1)
+                if (MunicipioIndex != -1)
                 {
-                    cmbMunicipio.SelectedIndex = MunicipicioIndex;
+                    cmbMunicipio.SelectedIndex = MunicipioIndex;
                 }
 
                 ProcessingIndicator.IsVisible = false;
@@ -365,7 +365,7 @@ namespace CalmeTro.BackPages
                 try
                 {
                     CostoMonedero = CalculaCostoEstacionamiento(int.Parse(txtOtroTiempoEstacionamiento.Text.Trim()));
-                    lblCostoEstacionamiento.Text = "$" + CostoMonedero.ToString("F" + 2);
+                    lblCostoEstacionamiento.Text = "$" + CostoMonedero.ToString("F2");
                 }
                 catch { }
             }

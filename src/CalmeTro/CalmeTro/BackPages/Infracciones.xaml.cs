@@ -41,7 +41,7 @@ namespace CalmeTro.BackPages
             bool isDefaultValues = false;
             //Se prepara la información para realizar la petición
             string Municipio = "";
-            string DefaultMuncipioID = "";
+            string DefaultMunicipioID = "";
             string TipoFiltro = "";
 
             if (cmbMunicipio.SelectedIndex != -1)
@@ -50,7 +50,7 @@ namespace CalmeTro.BackPages
             }
             else
             {
-                DefaultMuncipioID = App.Usuario.Id_municipio.ToString();
+                DefaultMunicipioID = App.Usuario.Id_municipio.ToString();
                 isDefaultValues = true;
             }
 
@@ -75,7 +75,7 @@ namespace CalmeTro.BackPages
                 .SerializeObject(new GenericRequest<string, GetInfraccionesRequest<Int64, string, string>>
                 (
                 "12345"
-                , new GetInfraccionesRequest<Int64, string, string>(App.Usuario.Id_usuariof, DefaultMuncipioID, TipoFiltro)
+                , new GetInfraccionesRequest<Int64, string, string>(App.Usuario.Id_usuariof, DefaultMunicipioID, TipoFiltro)
                 )
                 ));
             }
@@ -212,7 +212,7 @@ namespace CalmeTro.BackPages
             string estado = cmbEstado.SelectedItem.ToString();
 
 
-            if (estado.ToString() != "")
+            if (estado != "")
             {
                 try
                 {
