@@ -1,4 +1,3 @@
-using CalmeTro.Configurations;
 using CalmeTro.Services;
 using CalmeTro.TypesClasses;
 using System;
@@ -30,8 +29,6 @@ namespace CalmeTro.BackPages
             InitializeComponent();
             BindingContext = new AppColors();
             IdInfraccion = Id;
-
-            Site_navigation.ApiClient conector = new Site_navigation.ApiClient(App.Token, Connection.ServerIp, Connection.Port);
 
              if (!string.IsNullOrEmpty(Id.ToString()))
              {
