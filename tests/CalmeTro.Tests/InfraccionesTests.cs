@@ -2,7 +2,7 @@ using Xunit;
 
 namespace CalmeTro.Tests
 {
-    // Job 9: the infractions of the user's plates (JAL1234 has 3 in GUADALAJARA, one paid, and 1 in ZAPOPAN).
+    // The infractions of the user's plates (JAL1234 has 3 in GUADALAJARA, one paid, and 1 in ZAPOPAN).
     public class InfraccionesTests : Prueba
     {
         string EntrarConJal1234()

@@ -54,7 +54,7 @@ namespace CalmeTro.Tests
             return JObject.Parse(respuesta.Content.ReadAsStringAsync().Result);
         }
 
-        // A user registered at the backend (what Registro does), for the tests of the other jobs.
+        // A user registered at the backend (what Registro does), for the tests that start past registering.
         protected static string NuevoUsuario(string estado = "JALISCO", string municipio = "GUADALAJARA")
         {
             var correo = "usuario" + Interlocked.Increment(ref usuarios) + "@correo.mx";
