@@ -154,13 +154,18 @@ namespace CalmeTro {
                 return false;
             }
 
-            if (FieldPassword.Text == "") {
+            if (String.IsNullOrEmpty(FieldPassword.Text)) {
                 DisplayAlert("Error", "Ingrese Una Contraseña", "Aceptar");
                 FieldPassword.Focus();
                 return false;
             }
-            if (FieldPassword2.Text == "") {
+            if (String.IsNullOrEmpty(FieldPassword2.Text)) {
                 DisplayAlert("Error", "Confirme Su Contraseña", "Aceptar");
+                FieldPassword2.Focus();
+                return false;
+            }
+            if (FieldPassword.Text != FieldPassword2.Text) {
+                DisplayAlert("Error", "Las Contraseñas No Coinciden", "Aceptar");
                 FieldPassword2.Focus();
                 return false;
             }
