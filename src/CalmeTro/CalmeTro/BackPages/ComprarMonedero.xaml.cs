@@ -258,7 +258,7 @@ namespace CalmeTro.BackPages
                 return false;
             }
 
-            if (string.IsNullOrEmpty(txtOtroTiempoEstacionamiento.Text))
+            if (!int.TryParse(txtOtroTiempoEstacionamiento.Text, out _))
             {
                 await DisplayAlert("", "Ingrese el tiempo para la compra de su Monedero", "Aceptar");
                 txtOtroTiempoEstacionamiento.Focus();
@@ -314,12 +314,17 @@ namespace CalmeTro.BackPages
                         if (ListConfigMunicipio.Count > 0)
                         {
                             ConfMunicipio = ListConfigMunicipio[0];
+                            txtOtroTiempoEstacionamiento_TextChanged(txtOtroTiempoEstacionamiento, null);
                         }
                         else
                         {
                             await DisplayAlert("Error", "Ha ocurrido un error inesperado, intentelo de nuevo.", "Aceptar");
                         }
 
+                    }
+                    else
+                    {
+                        await DisplayAlert("Error", JR.Error, "Aceptar");
                     }
                 }
                 catch (Exception exc)
