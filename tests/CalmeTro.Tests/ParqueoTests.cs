@@ -36,7 +36,7 @@ namespace CalmeTro.Tests
             Hacer("answer Aceptar", "wait 2");
             Assert.Contains("[lblMatriculaEstacionamiento] Activado para el vehículo ABC123", Pantalla);
             Assert.Contains("[lblMunicipioActivacion] GUADALAJARA", Pantalla);
-            var horas = Regex.Matches(Pantalla, @"\[lblHora(?:Fin)?Activacion\] .+ a las (.+)").Select(m => DateTime.Parse(m.Groups[1].Value)).ToList();
+            var horas = Regex.Matches(Pantalla, @"\[lblHora(?:Fin)?Activacion\] .+ a las (.+)").Select(m => DateTime.Parse(m.Groups[1].Value, new System.Globalization.CultureInfo("es-MX"))).ToList();
             Assert.Equal(2.0, ((horas[1] - horas[0]).TotalHours + 24) % 24);
             var restante = Regex.Match(Pantalla, @"\[lblTiempoRestante\] 01 Hora 59 Minutos \d\d Segundos").Value;
             Assert.NotEqual("", restante);

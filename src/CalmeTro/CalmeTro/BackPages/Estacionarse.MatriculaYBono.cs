@@ -12,8 +12,8 @@ namespace CalmeTro.BackPages {
             lblMatriculaEstacionamiento.Text = "Activado para el vehículo " + Est.Matricula;
             this.lblFechaActivacion.Text = Est.FechaEstacionamiento.ToString("dddd dd \"de\" MMMM \"de\" yyyy", new System.Globalization.CultureInfo("es-MX"));
             lblMunicipioActivacion.Text = Est.Municipio;
-            this.lblHoraActivacion.Text = Est.HoraInicio.ToString("dddd dd \"de\" MMMM \"de\" yyyy \"a las\" hh:mm tt");
-            this.lblHoraFinActivacion.Text = Est.HoraFin.ToString("dddd dd \"de\" MMMM \"de\" yyyy \"a las\" hh:mm tt");
+            this.lblHoraActivacion.Text = Est.HoraInicio.ToString("dddd dd \"de\" MMMM \"de\" yyyy \"a las\" hh:mm tt", new System.Globalization.CultureInfo("es-MX"));
+            this.lblHoraFinActivacion.Text = Est.HoraFin.ToString("dddd dd \"de\" MMMM \"de\" yyyy \"a las\" hh:mm tt", new System.Globalization.CultureInfo("es-MX"));
             if (Est.TiempoComprado > 1) {
                 this.lblTiempo.Text = Est.TiempoComprado.ToString() + " Horas";
             }
@@ -212,7 +212,7 @@ namespace CalmeTro.BackPages {
                             await DisplayAlert("Aviso", Res.ResponseBody.Mensaje, "Aceptar");
                             GetInfoBonoUsuario();
                         }else {
-                            await DisplayAlert("Error al asignar la Matrícula", Res.Error, "Aceptar");
+                            await DisplayAlert("Error al asignar la Matrícula", "Ha ocurrido un error inesperado, intentelo de nuevo.", "Aceptar");
                         }
                         this.ProcessingIndicator.IsVisible = false;
                         btnMasEstacionamiento.IsVisible = false;

@@ -304,8 +304,8 @@ namespace CalmeTro.BackPages
 							lblMatriculaEstacionamiento.Text = "Activado para el vehículo " + tempList[0].Matricula;
 							lblFechaActivacion.Text = tempList[0].FechaEstacionamiento.ToString("dddd dd \"de\" MMMM \"de\" yyyy", new CultureInfo("es-MX"));
 							lblMunicipioActivacion.Text = tempList[0].Municipio;
-							lblHoraActivacion.Text = tempList[0].HoraInicio.ToString("dddd dd \"de\" MMMM \"de\" yyyy \"a las\" hh:mm tt");
-							lblHoraFinActivacion.Text = tempList[0].HoraFin.ToString("dddd dd \"de\" MMMM \"de\" yyyy \"a las\" hh:mm tt");
+							lblHoraActivacion.Text = tempList[0].HoraInicio.ToString("dddd dd \"de\" MMMM \"de\" yyyy \"a las\" hh:mm tt", new CultureInfo("es-MX"));
+							lblHoraFinActivacion.Text = tempList[0].HoraFin.ToString("dddd dd \"de\" MMMM \"de\" yyyy \"a las\" hh:mm tt", new CultureInfo("es-MX"));
                             if (tempList[0].TiempoComprado > 1)
                             {
                                 lblTiempo.Text = tempList[0].TiempoComprado.ToString() + " Horas";
@@ -385,7 +385,7 @@ namespace CalmeTro.BackPages
 			{
 				if (stopWatch.IsRunning)
 				{
-					if (stopWatch.Elapsed.Seconds >= 1)
+					if (stopWatch.Elapsed.TotalSeconds >= 1)
 					{
 						if (TieneEstacionamiento && (TimeRemmain.TotalSeconds >= 0))
 						{
@@ -529,7 +529,7 @@ namespace CalmeTro.BackPages
                 int right = (int)(centroX + fradious);
                 int bottom = (int)(fradious + fradious + FactHeight);
 
-                SKPaint grayPaint = new SKPaint
+                using SKPaint grayPaint = new SKPaint
                 {
                     Style = SKPaintStyle.Stroke,
                     Color = Xamarin.Forms.Color.FromHex("#c2c2d6").ToSKColor(),
@@ -552,7 +552,7 @@ namespace CalmeTro.BackPages
                     barColor = "ff4d4d";
                 }
 
-                SKPaint accentPaint = new SKPaint
+                using SKPaint accentPaint = new SKPaint
                 {
                     Style = SKPaintStyle.Stroke,
                     Color = Xamarin.Forms.Color.FromHex(barColor).ToSKColor(),
@@ -561,11 +561,11 @@ namespace CalmeTro.BackPages
                 };
 
                 SKRect rect = new SKRect(left, top, right, bottom);
-                SKPath grayPath = new SKPath();
+                using SKPath grayPath = new SKPath();
                 grayPath.AddArc(rect, startAngle, sweepAngle);
                 canvas.DrawPath(grayPath, grayPaint);
 
-                SKPath accentPath = new SKPath();
+                using SKPath accentPath = new SKPath();
 
                 accentPath.AddArc(rect, startAngle, progressUtils.getSweepAngle(Convert.ToInt32(TiempoMaximoEst), TiempoRestanteEst));
                 canvas.DrawPath(accentPath, accentPaint);
