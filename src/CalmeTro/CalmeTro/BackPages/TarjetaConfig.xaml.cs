@@ -371,7 +371,7 @@ namespace CalmeTro.BackPages
                         }
                         else
                         {
-                            await DisplayAlert("Error al asignar la Matrícula", ResponseD.Error, "Aceptar");
+                            await DisplayAlert("Error al asignar la Matrícula", "Ha ocurrido un error inesperado, intentelo de nuevo.", "Aceptar");
                         }
                         btnAsignarMatricula.IsEnabled = true;
                     }
