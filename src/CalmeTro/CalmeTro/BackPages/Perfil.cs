@@ -231,7 +231,7 @@ namespace CalmeTro.BackPages
             {
                 if (!string.IsNullOrEmpty(txtConfirmNewPassword.Text))
                 {
-                    if (!string.IsNullOrEmpty(txtNewPassword.Text) || !string.IsNullOrWhiteSpace(txtNewPassword.Text))
+                    if (!string.IsNullOrEmpty(txtNewPassword.Text) && !string.IsNullOrWhiteSpace(txtNewPassword.Text))
                     {
                         if (!txtNewPassword.Text.Equals(txtConfirmNewPassword.Text))
                         {
