@@ -129,6 +129,7 @@ namespace CalmeTro.BackPages
             }
             else
             {
+                ListaInfracciones.Clear();
                 await DisplayAlert("Error", "Ha ocurrido un problema: " + Connection.ErrorMessage, "Aceptar");
             }
 
