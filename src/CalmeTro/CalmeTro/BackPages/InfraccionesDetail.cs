@@ -97,19 +97,16 @@ namespace CalmeTro.BackPages
 
             try
             {
+                var popup = new PagoTarjetaPopUp(String.Format(App.URL + "Pasarela/Pagar?Id={0}&Tipo={1}&Origen={2}&UsuarioId={3}", IdInfraccion, 2, 0, App.Usuario.Id_usuariof), this);
 
-
-                System.Threading.Tasks.Task.Run(async () => {
-                    Device.BeginInvokeOnMainThread(async () =>
-                    {
-                        var popup = new PagoTarjetaPopUp(String.Format(App.URL + "Pasarela/Pagar?Id={0}&Tipo={1}&Origen={2}&UsuarioId={3}", IdInfraccion, 2, 0, App.Usuario.Id_usuariof), this);
-
-                        await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(popup);
-                    });
-                });
-
+                await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(popup);
             }
-            catch (HttpRequestException ex){
+            catch (Exception ex){
+                ProcessingIndicator.IsVisible = false;
+                foreach (View item in PanelInfracion.Children)
+                {
+                    item.IsEnabled = true;
+                }
 
                 if (ex.InnerException is System.Net.WebException inner &&
                     inner.Status == WebExceptionStatus.ProtocolError)
