@@ -118,6 +118,8 @@ public partial class VehiculoDetail : ContentPage
 		}
 		Updating = false;
 		PanelData.IsVisible = false;
+		btnModificarVehiculo.Text = "Modificar Vehículo";
+		btnEliminarVehiculo.IsVisible = true;
 	}
 
 	async void EliminarVehiculo(object Sender, EventArgs Args)
