@@ -116,10 +116,7 @@ public partial class VehiculoDetail : ContentPage
 			btnGuardarVehiculo.IsEnabled = true;
 			await DisplayAlert("Error", "Han ocurrido errores al guardar los datos, itente nuevamente " + Connection.ErrorMessage, "Aceptar");
 		}
-		Updating = false;
-		PanelData.IsVisible = false;
-		btnModificarVehiculo.Text = "Modificar Vehículo";
-		btnEliminarVehiculo.IsVisible = true;
+		DespliegaPanelData(Sender, Args);
 	}
 
 	async void EliminarVehiculo(object Sender, EventArgs Args)
